@@ -1,0 +1,5 @@
+using HarmonyLib;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace CraftMenu;
