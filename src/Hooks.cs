@@ -53,3 +53,17 @@ internal static class VariantChosen
         catch (Exception e) { Plugin.Warn("variant: " + e.Message); }
     }
 }
+
+/// <summary>
+/// While the search or amount field has the keyboard, the game's buttons read as not pressed, so
+/// typing into them does not also act in the game.
+/// </summary>
+[HarmonyPatch(typeof(ZInput), "GetButtonDown")]
+internal static class Typing
+{
+    private static void Postfix(ref bool __result)
+    {
+        try { if (__result && Plugin.Enabled.Value && Window.Typing) __result = false; }
+        catch (Exception e) { Plugin.Warn("typing: " + e.Message); }
+    }
+}

@@ -89,8 +89,8 @@ namespace CraftMenu
             else
             {
                 // A hidden tab falls back to Craft when its button can be used, otherwise to
-                // Build.
-                SetTab(tabs[0].interactable ? Recipes.Tab.Craft : Recipes.Tab.Build);
+                // Upgrade.
+                SetTab(tabs[0].interactable ? Recipes.Tab.Craft : Recipes.Tab.Upgrade);
             }
         }
 

@@ -342,8 +342,8 @@ internal static partial class Window
         }
         else
         {
-            // Repair passes Craft.Now. Every other non-dismantle tab passes 1.
-            Craft.Start(selected, Recipes.Current == Recipes.Tab.Repair ? Craft.Now : 1);
+            // Craft passes Craft.Now. Every other non-dismantle tab passes 1.
+            Craft.Start(selected, Recipes.Current == Recipes.Tab.Craft ? Craft.Now : 1);
         }
         RefreshCard();
     }
