@@ -26,6 +26,12 @@ internal static class Program
         if (args.Contains("--vnei")) Chainloader.Load(Assembly.Load("VNEI").GetType("VNEI.Plugin"));
         Chainloader.Load(typeof(CraftMenu.Plugin));
         if (at >= 0) Assembly.Load("AzuCraftyBoxes");
+        if (args.Contains("--look"))
+        {
+            // Another mod that supplies the window's look: it is handed the window's root, and tints the title and the gold parts.
+            CraftMenu.UiLook.WindowCreated += root => Console.WriteLine("[look] window created: " + root.name);
+            CraftMenu.UiLook.Color = role => role is "title" or "gold" ? new Color(0.9f, 0.2f, 0.2f) : default;
+        }
         World.Build(at >= 0 && at + 1 < args.Length ? args[at + 1] : null);
         Run(8);
         string line;

@@ -137,12 +137,11 @@ internal static class World
         InventoryGui.instance.Show();
     }
 
-    /// <summary>Items into the player's inventory; the game's panel follows the change.</summary>
+    /// <summary>Items into the player's inventory.</summary>
     internal static void Give(string prefab, int count, int quality)
     {
         if (!items.ContainsKey(prefab)) System.Console.WriteLine("cannot: no item " + prefab);
         else if (Player.m_localPlayer.GetInventory().AddItem(prefab, count, quality, 0, 0, "") == null) System.Console.WriteLine("cannot: no room for " + prefab);
-        else if (InventoryGui.IsVisible()) InventoryGui.instance.UpdateCraftingPanel();
     }
 
     private static GameObject Under(Transform parent, string name)

@@ -89,6 +89,9 @@ internal static class Biomes
     {
         if (recipe == null) return Tier.None;
         if (cache.TryGetValue(recipe, out Tier cached)) return cached;
+        // The placeholder is written before the walk, so a recipe chain that loops back to this
+        // recipe finds a cache entry and stops. The real tier replaces it at the end.
+        cache[recipe] = Tier.Meadows; // Guard against cycles.
 
         // Starts at Meadows, not None, so a recipe made only of unlisted base materials, or with
         // no resources at all, still counts as Meadows.
@@ -109,10 +112,6 @@ internal static class Biomes
                 // take the cached value below.
                 if (inner != null && inner != recipe && !cache.ContainsKey(inner))
                 {
-                    // The placeholder is written before recursing, so a recipe chain that loops
-                    // back to this inner recipe finds a cache entry and stops. The real tier
-                    // replaces it when the inner call stores its own result.
-                    cache[inner] = Tier.Meadows; // Guard against cycles.
                     Tier deep = Of(inner);
                     if (deep > best) best = deep;
                 }

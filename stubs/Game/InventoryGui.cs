@@ -79,7 +79,7 @@ public partial class InventoryGui : MonoBehaviour
     public void OnVariantSelected(int index) => m_selectedVariant = index;
 
     // The recipes of the tab: on the craft tab what the station (or the hands) makes, on the upgrade tab the held
-    // items below their highest quality that have a recipe here.
+    // items below their highest quality that have a recipe here (at an upgrader: one with its own resources).
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void UpdateCraftingPanel()
     {
@@ -98,7 +98,7 @@ public partial class InventoryGui : MonoBehaviour
             foreach (ItemDrop.ItemData item in player.GetInventory().GetAllItems())
             {
                 Recipe recipe = item.m_quality < item.m_shared.m_maxQuality ? ObjectDB.instance.GetRecipe(item) : null;
-                if (recipe != null && (upgrader || Here(recipe, station)))
+                if (recipe != null && (upgrader ? System.Array.Exists(recipe.m_resources, r => r.m_upgraderResource) : Here(recipe, station)))
                     m_availableRecipes.Add(new RecipeDataPair(recipe, item, CanCraft(player, station, recipe, item.m_quality + 1)));
             }
         }
