@@ -327,6 +327,7 @@ internal static partial class Window
             Recipes.Current = inv.InCraftTab() ? Recipes.Tab.Craft : Recipes.Tab.Upgrade;
         Rebuild();
         RefreshTabs();
+        ShowStation();
     }
 
     /// <summary>Gathers the recipes, then refills the page and the categories.</summary>

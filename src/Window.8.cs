@@ -40,7 +40,7 @@ internal static partial class Window
                 // The texts taken from the game (names, counts, the card) follow a new language too.
                 bool relabel = saidRussian.HasValue && saidRussian != Plugin.Russian;
                 SayAgain();
-                if (relabel) Rebuild();
+                if (relabel) OnGameList();
                 ColumnsByWheel();
                 Preview.Update(Time.unscaledDeltaTime);
                 if (Craft.BatchHeld != shownBatch) RefreshCard();
@@ -207,6 +207,16 @@ internal static partial class Window
         divider.pivot = new Vector2(0.5f, 0.5f);
         divider.anchoredPosition = new Vector2(-(cardWidth + Gap / 2f), 0f);
         divider.sizeDelta = new Vector2(Mathf.Max(8f, S(10f)), 0f);
+    }
+
+    /// <summary>The station the player crafts at, in the header: its icon, name and level; by hand, none.</summary>
+    private static void ShowStation()
+    {
+        var station = Player.m_localPlayer != null ? Player.m_localPlayer.GetCurrentCraftingStation() : null;
+        stationIcon.sprite = station != null ? station.m_icon : null;
+        stationIcon.enabled = stationIcon.sprite != null;
+        Set(stationName, station != null ? Localization.instance.Localize(station.m_name) : "");
+        Set(stationLevel, station != null ? Plugin.T("Уровень ", "Level ") + station.GetLevel(true) : "");
     }
 
     /// <summary>The window's default size, as a double click on an edge gives it.</summary>
