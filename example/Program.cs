@@ -174,7 +174,7 @@ internal static class Program
 
     /// <summary>
     /// Names below the window's root, or from the game's top objects when the path begins with "/";
-    /// NAME#N is the Nth sibling of that name.
+    /// NAME#N is the Nth of the active siblings of that name.
     /// </summary>
     internal static Transform Resolve(string path)
     {
@@ -184,7 +184,7 @@ internal static class Program
         {
             int hash = part.LastIndexOf('#'), n = 0;
             string name = hash > 0 && int.TryParse(part.Substring(hash + 1), out n) ? part.Substring(0, hash) : part;
-            at = level.Where(t => t.name == name).Skip(n).FirstOrDefault();
+            at = level.Where(t => t.name == name && t.gameObject.activeSelf).Skip(n).FirstOrDefault();
             if (at == null) return null;
             level = Children(at);
         }

@@ -102,7 +102,7 @@ internal static class View
         string path = "";
         for (; t != null && t != root; t = t.parent)
         {
-            var same = Program.Children(t.parent).Where(s => s.name == t.name).ToList();
+            var same = Program.Children(t.parent).Where(s => s.name == t.name && s.gameObject.activeSelf).ToList();
             path = "/" + t.name + (t.parent != null && same.Count > 1 ? "#" + same.IndexOf(t) : "") + path;
         }
         return root != null && t == root ? path.TrimStart('/') : path;

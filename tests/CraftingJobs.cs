@@ -46,7 +46,7 @@ screen
 wait 5
 screen");
         Assert.Contains("body/card/name: \"Wood arrow x60\"", run.Screen(0));
-        Assert.Contains("body/card/required/resource#0/amount: \"40/24\" (green)", run.Screen(0));
+        Assert.Contains("body/card/required/resource/amount: \"40/24\" (green)", run.Screen(0));
         Assert.Contains("body/card/progress/text: \"Crafting... ×3\"", run.Screen(1));
         Assert.Contains("(2,0) ArrowWood x80 q1", run.Screen(2));
         Assert.Contains("(0,1) Wood x16 q1", run.Screen(2));
@@ -78,7 +78,7 @@ screen");
         Assert.Contains("body/card/name: \"Bronze\"", card);
         Assert.Contains("body/card/required header/title: \"RETURNED\"", card);
         Assert.Contains("body/card/amount/count/Text Area/Text: \"10\"", card);
-        Assert.Contains("body/card/required/resource#0/amount: \"+10\" (green)", card);
+        Assert.Contains("body/card/required/resource/amount: \"+10\" (green)", card);
         Assert.Contains("[Message] Dismantled: Bronze x10", run.Output);
         Assert.Contains("(4,2) Copper x14 q1", run.Screen(1));
         Assert.DoesNotContain("Bronze x", run.Screen(1).Split("inventory:")[1]);

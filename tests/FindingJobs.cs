@@ -25,8 +25,8 @@ public class FindingJobs
     {
         var run = Run.Of("open workbench 1\ntype toolbar/search wood sh\nscreen\ntype toolbar/search axestone\nscreen");
         Assert.Contains("body/total row/total: \"Recipes: 1\"", run.Screen(0));
-        Assert.Contains(Grid + "card#0/name: \"Wood shield\"", run.Screen(0));
-        Assert.Contains(Grid + "card#0/name: \"Stone axe\"", run.Screen(1));
+        Assert.Contains(Grid + "card/name: \"Wood shield\"", run.Screen(0));
+        Assert.Contains(Grid + "card/name: \"Stone axe\"", run.Screen(1));
     }
 
     [Fact]
@@ -54,9 +54,9 @@ public class FindingJobs
     public void Favourites_by_the_cards_star_marked_on_the_card_and_shown_alone()
     {
         var run = Run.Of("open workbench 1\nclick body/card/portrait/star\nclick toolbar/favourites\nscreen");
-        Assert.Contains(Grid + "card#0/favourite [CraftMenu favorite]", run.Screen());
+        Assert.Contains(Grid + "card/favourite [CraftMenu favorite]", run.Screen());
         Assert.Contains("body/total row/total: \"Recipes: 1\"", run.Screen());
-        Assert.Contains(Grid + "card#0/name: \"Club\"", run.Screen());
+        Assert.Contains(Grid + "card/name: \"Club\"", run.Screen());
     }
 
     [Fact]
