@@ -73,6 +73,16 @@ screen", cfg: "[Dismantle]\nReturnPercent = 30\n");
     }
 
     [Fact]
+    public void Dismantle_turned_off_falls_back_to_Upgrade_where_the_game_hides_its_craft_tab()
+    {
+        var run = Run.Of("open forge 1\nclick tabs/tab 2\nset Dismantle.Enabled false\nscreen");
+        Assert.Contains("tabs/tab 0 (button, off)", run.Screen());
+        Assert.DoesNotContain("tabs/tab 2", run.Screen());
+        Assert.Contains("body/card/quality: \"Quality: 1 » 2\"", run.Screen());
+        Assert.Contains("body/card/required/resource/name: \"Tin\"", run.Screen());
+    }
+
+    [Fact]
     public void Dismantle_drops_what_has_no_room_in_front_of_the_player()
     {
         var run = Run.Of("open workbench 2\ngive Copper 46\n" + Fill + "click tabs/tab 2\nclick body/card/craft\nscreen");
