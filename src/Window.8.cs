@@ -13,6 +13,13 @@ internal static partial class Window
 {
     private static RectTransform divider;
 
+    /// <summary>Screen pixels per canvas unit, where the game's frame is drawn.</summary>
+    private static float CanvasScale()
+    {
+        var canvas = frame.GetComponentInParent<Canvas>();
+        return canvas != null ? canvas.rootCanvas.scaleFactor : 1f;
+    }
+
     /// <summary>
     /// Runs with the game's frames: the warm-up before the first open, the build one step a frame
     /// while the inventory is shown, then the upkeep of the ready window.
@@ -44,8 +51,7 @@ internal static partial class Window
                 ColumnsByWheel();
                 Preview.Update(Time.unscaledDeltaTime);
                 if (Craft.BatchHeld != shownBatch) RefreshCard();
-                var canvas = frame.GetComponentInParent<Canvas>();
-                var screen = new Vector3(Screen.width, Screen.height, canvas != null ? canvas.rootCanvas.scaleFactor : 1f);
+                var screen = new Vector3(Screen.width, Screen.height, CanvasScale());
                 if (screen != watched)
                 {
                     // The first look only takes note; a later change rebuilds at the new sizes.
@@ -132,8 +138,7 @@ internal static partial class Window
         public void OnDrag(PointerEventData e)
         {
             if (held != this || root == null) return;
-            var canvas = frame.GetComponentInParent<Canvas>();
-            moved += e.delta / (canvas != null ? canvas.rootCanvas.scaleFactor : 1f);
+            moved += e.delta / CanvasScale();
             if (Divider)
             {
                 // The card grows as the border moves left.
