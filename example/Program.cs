@@ -85,7 +85,9 @@ internal static class Program
                 if (keyboard != null && keyboard != field) keyboard.DeactivateInputField();
                 keyboard = field;
                 field.ActivateInputField();
-                field.Type(string.Join(" ", words.Skip(1 + cut)));
+                string typed = string.Join(" ", words.Skip(1 + cut));
+                // No text: the field is emptied, as selecting all and deleting does.
+                if (typed.Length == 0) field.text = ""; else field.Type(typed);
                 break;
             }
             case "enter":

@@ -18,9 +18,9 @@ internal static class Dismantle
         recipe = ObjectDB.instance.GetRecipe(item);
         if (recipe == null || recipe.m_resources == null
             || recipe.m_resources.Length == 0) return false;
-        // At a low percentage every amount may floor to 0, and then the item counts as not
-        // dismantlable.
-        return Returns(item, recipe, 1).Count > 0;
+        // At a low percentage every amount for the held stack may floor to 0, and then the item
+        // counts as not dismantlable.
+        return Returns(item, recipe, item.m_stack).Count > 0;
     }
 
     /// <summary>Only what you can build here.</summary>
@@ -57,9 +57,10 @@ internal static class Dismantle
                 if (!r.m_upgraderResource
                     || (q > 1 && q > item.m_shared.m_maxQuality))
                     full += r.GetAmount(q);
-            // Floors per item before multiplying. Example: 5 spent at 50% gives 2 per item, so 3
-            // items give 6, not 7.
-            int n = Mathf.FloorToInt(full * share) * count;
+            // Floors per craft, then multiplies by the items and divides by what one craft makes.
+            // Example: 5 spent at 50% gives 2 per craft, so 3 items of a recipe that makes one give
+            // 6, not 7; 8 spent on 20 arrows gives 4 for 20 arrows and 2 for 10.
+            int n = Mathf.FloorToInt(full * share) * count / Mathf.Max(1, recipe.m_amount);
             if (n > 0) result.Add((r.m_resItem, n));
         }
         return result;

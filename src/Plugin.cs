@@ -120,11 +120,11 @@ public sealed class Plugin : BepInEx.BaseUnityPlugin {
             var entry = args.ChangedSetting;
             // Enabled takes a restart; Advanced never changes the window
             if (entry.Definition.Section == "Advanced" || entry == Enabled) return;
-            // The window's size and the width's modes resize the ready window in place
-            if (entry.Definition.Section == "Window" || entry == Wide) Window.Resize();
+            // The window's size, the width's modes and the categories' row resize the ready window in place
+            if (entry.Definition.Section == "Window" || entry == Wide || entry == CategoriesInRow) Window.Resize();
             // The VNEI choices rebuild the tab in place (the switch, the sorting)
             else if (entry.Definition.Section == "VNEI") Window.VneiChoices();
-            // The rest (columns, rows, filters, dismantle, card) rebuild the shown page on the spot
+            // The rest (columns, rows, the other filters, dismantle, card) rebuild the shown page on the spot
             else Window.Refresh();
         }
         Config.SettingChanged += SettingChanged;

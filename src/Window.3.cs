@@ -208,6 +208,7 @@ namespace CraftMenu
             row.childForceExpandHeight = false;
 
             search = Field(toolbar, "search", "Поиск рецептов…", "Search recipes…");
+            search.SetTextWithoutNotify(Recipes.Search);
             Fit(search.gameObject, W * 0.27f, mid);
             RectTransform glass = Rect(search.transform, "glass");
             At(glass, new Vector2(0, 0.5f), new Vector2(0, 0.5f), S(10), 0, S(22), S(22));

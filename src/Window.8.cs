@@ -82,6 +82,9 @@ internal static partial class Window
         public void OnScroll(PointerEventData e)
         {
             if (scroll.content == null || scroll.viewport == null) return;
+            // Ctrl + wheel over the grid in grid view changes its columns (ColumnsByWheel) instead.
+            if (scroll == gridScroll && !Plugin.ListView.Value
+                && (Input.GetKey(KeyCode.LeftControl) || Input.GetKey(KeyCode.RightControl))) return;
             // A notch up (+1) moves towards the top, or the left; the normalized position raises
             // onValueChanged, so the grid binds the cards it reaches.
             float by = e.scrollDelta.y * step();

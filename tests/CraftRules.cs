@@ -63,6 +63,10 @@ click toolbar/available
 click body/grid/viewport/content/card#1
 screen
 click body/grid/viewport/content/card#5
+screen
+type toolbar/search arrow
+type body/card/amount/count 10
+enter
 screen", cfg: "[Dismantle]\nReturnPercent = 30\n");
         Assert.Contains("body/grid/viewport/content/card#5/quality: \"2\"", run.Screen(0));
         Assert.DoesNotContain("card#6", run.Screen(0));
@@ -70,6 +74,8 @@ screen", cfg: "[Dismantle]\nReturnPercent = 30\n");
         Assert.Contains("body/card/required/resource/amount: \"+2\" (green)", run.Screen(0));
         Assert.DoesNotContain("resource#1/icon", run.Screen(0));
         Assert.Contains("body/card/required/resource/amount: \"+3\" (green)", run.Screen(1));
+        // 8 Wood make 20 arrows: 2 a craft at 30%, so 10 arrows give 1.
+        Assert.Contains("body/card/required/resource/amount: \"+1\" (green)", run.Screen(2));
     }
 
     [Fact]

@@ -23,10 +23,13 @@ public class FindingJobs
     [Fact]
     public void Search_finds_by_shown_name_or_by_prefab_name()
     {
-        var run = Run.Of("open workbench 1\ntype toolbar/search wood sh\nscreen\ntype toolbar/search axestone\nscreen");
+        var run = Run.Of("open workbench 1\ntype toolbar/search wood sh\nscreen\ntype toolbar/search axestone\nenter\nset Window.Width 700\nscreen\ntype toolbar/search\nscreen");
         Assert.Contains("body/total row/total: \"Recipes: 1\"", run.Screen(0));
         Assert.Contains(Grid + "card/name: \"Wood shield\"", run.Screen(0));
         Assert.Contains(Grid + "card/name: \"Stone axe\"", run.Screen(1));
+        // A rebuild keeps the search in its field; emptying the field shows every recipe again.
+        Assert.Contains("toolbar/search/Text Area/Text: \"axestone\"", run.Screen(1));
+        Assert.Contains("body/total row/total: \"Recipes: 21\"", run.Screen(2));
     }
 
     [Fact]
@@ -72,6 +75,13 @@ release LeftControl
 screen
 click toolbar/list
 wheel body/grid -2
+screen
+click toolbar/grid
+set Grid.Columns 3
+wait 1
+wheel body/grid -3
+hold LeftControl
+wheel body/grid 1
 screen");
         Assert.Contains("body/total row/columns: \"5\"", run.Screen(0));
         Assert.Contains("body/total row/text size: \"110%\"", run.Screen(0));
@@ -79,6 +89,9 @@ screen");
         Assert.Contains("body/total row/columns: \"—\"", run.Screen(2));
         Assert.Contains("body/grid (scroll 0.15 of 267)", run.Screen(2));
         Assert.Contains(Grid + "card#0/name: \"Flint spear\"", run.Screen(2));
+        // Ctrl + wheel at the columns' end leaves them, and the grid, where they were.
+        Assert.Contains("body/total row/columns: \"3\"", run.Screen(3));
+        Assert.Contains("body/grid (scroll 0.00 of 365)", run.Screen(3));
     }
 
     [Fact]

@@ -53,9 +53,10 @@ screen");
     [Fact]
     public void Settings_change_the_window_live()
     {
-        var run = Run.Of("open workbench 1\nset Grid.Columns 6\nset Filter.Sort 1\nscreen\nset Window.Width 800\nscreen");
+        var run = Run.Of("open workbench 1\nset Grid.Columns 6\nset Filter.Sort 1\nset Filter.CategoriesInRow 4\nscreen\nset Window.Width 800\nscreen");
         Assert.Contains("body/total row/columns: \"6\"", run.Screen(0));
         Assert.Contains("toolbar/sort/text: \"By name\"", run.Screen(0));
+        Assert.Contains("categories (scroll 0.00 of 1377)", run.Screen(0));
         Assert.Contains("window: x 60..860", run.Screen(1));
     }
 
