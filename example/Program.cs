@@ -25,7 +25,7 @@ internal static class Program
         int at = Array.IndexOf(args, "--chests");
         if (args.Contains("--vnei")) Chainloader.Load(Assembly.Load("VNEI").GetType("VNEI.Plugin"));
         Chainloader.Load(typeof(CraftMenu.Plugin));
-        if (at >= 0) Assembly.Load("AzuCraftyBoxes");
+        if (at >= 0) Chainloader.Load(Assembly.Load("AzuCraftyBoxes").GetType("AzuCraftyBoxes.Plugin"));
         if (args.Contains("--look"))
         {
             // Another mod that supplies the window's look: it is handed the window's root, and tints the title and the gold parts.

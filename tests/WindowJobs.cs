@@ -1,3 +1,4 @@
+using System.Linq;
 using System.IO;
 using Xunit;
 
@@ -70,11 +71,23 @@ screen");
     }
 
     [Fact]
-    public void Chests_of_AzuCraftyBoxes_count_in_the_requirements()
+    public void Chests_of_AzuCraftyBoxes_count_in_the_requirements_and_give_their_share_to_a_craft()
     {
-        var run = Run.Of("open workbench 1\nscreen", "--chests Wood:50");
+        var run = Run.Of(@"open workbench 1
+type toolbar/search stone axe
+enter
+type body/card/amount/count 6
+enter
+screen
+click body/card/craft
+wait 10
+screen", "--chests Stone:10");
         Assert.Contains("stock: AzuCraftyBoxes' chests counted in the resources", run.Output);
-        Assert.Contains("body/card/required/resource/amount: \"90/6\" (green)", run.Screen());
+        Assert.Contains("body/card/required/resource#1/amount: \"30/24\" (green)", run.Screen(0));
+        Assert.Contains("body/card/craft (button)", run.Screen(0));
+        Assert.Equal(6, run.Screen(1).Split('\n').Count(l => l.Contains(" AxeStone q1")));
+        Assert.DoesNotContain(" Stone x", run.Screen(1));
+        Assert.Contains("body/card/required/resource#1/amount: \"6/24\" (red)", run.Screen(1));
     }
 
     [Fact]

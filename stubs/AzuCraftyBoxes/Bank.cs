@@ -12,9 +12,7 @@ namespace AzuCraftyBoxes.Patches
             Dictionary<string, int> bank = Util.Functions.UiItemBank.Items;
             Player player = Player.m_localPlayer;
             var inventories = new List<Inventory> { player.GetInventory() };
-            foreach (Container chest in Object.FindObjectsOfType<Container>())
-                if (Vector3.Distance(chest.transform.position, player.transform.position) <= 20f)
-                    inventories.Add(chest.GetInventory());
+            inventories.AddRange(Util.Functions.UiItemBank.Chests(player));
             bank.Clear();
             foreach (Inventory inventory in inventories)
                 foreach (ItemDrop.ItemData item in inventory.GetAllItems())
@@ -31,5 +29,13 @@ namespace AzuCraftyBoxes.Util.Functions
 
         // The bank's total of an item by its shared name, all qualities.
         public static int GetTotalAnyQuality(string name) => Items.GetValueOrDefault(name);
+
+        // The inventories of the chests within 20 units of the player.
+        internal static IEnumerable<Inventory> Chests(Player player)
+        {
+            foreach (Container chest in Object.FindObjectsOfType<Container>())
+                if (Vector3.Distance(chest.transform.position, player.transform.position) <= 20f)
+                    yield return chest.GetInventory();
+        }
     }
 }

@@ -194,7 +194,6 @@ public partial class InventoryGui : MonoBehaviour
     {
         Player player = Player.m_localPlayer;
         Inventory inventory = player.GetInventory();
-        CraftingStation station = player.GetCurrentCraftingStation();
         int amount = m_multiCrafting ? m_multiCraftAmount : 1;
         int quality = m_craftUpgradeItem == null ? 1 : m_craftUpgradeItem.m_quality + 1;
         m_craftTimer = -1f;
@@ -203,9 +202,7 @@ public partial class InventoryGui : MonoBehaviour
             player.Message(MessageHud.MessageType.Center, "$inventory_full");
         else
         {
-            if (!player.NoCostCheat())
-                foreach (Piece.Requirement req in Player.Counted(m_craftRecipe, station))
-                    inventory.RemoveItem(req.m_resItem.m_itemData.m_shared.m_name, req.GetAmount(quality) * amount);
+            if (!player.NoCostCheat()) player.ConsumeResources(m_craftRecipe, quality, amount);
             if (m_craftUpgradeItem != null)
             {
                 m_craftUpgradeItem.m_quality = quality;

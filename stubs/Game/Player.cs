@@ -40,8 +40,15 @@ public class Player : MonoBehaviour
         return true;
     }
 
+    // Takes a craft's counted requirements from the inventory, each times the amount.
+    public void ConsumeResources(Recipe recipe, int qualityLevel, int amount)
+    {
+        foreach (var req in Counted(recipe, m_currentStation))
+            inventory.RemoveItem(req.m_resItem.m_itemData.m_shared.m_name, req.GetAmount(qualityLevel) * amount);
+    }
+
     // The requirements that count at a station: at an upgrader its own resources, elsewhere the others.
-    internal static IEnumerable<Piece.Requirement> Counted(Recipe recipe, CraftingStation station)
+    public static IEnumerable<Piece.Requirement> Counted(Recipe recipe, CraftingStation station)
     {
         bool upgrader = station != null && station.m_upgrader;
         foreach (var req in recipe.m_resources)
