@@ -407,12 +407,16 @@ internal static partial class Window
     // Grid columns: Ctrl + mouse wheel over the grid
     // ================================================================================================
 
+    /// <summary>Ctrl held in grid view: the wheel over the grid changes its columns, not its scroll.</summary>
+    private static bool WheelSetsColumns => !Plugin.ListView.Value
+        && (Input.GetKey(KeyCode.LeftControl) || Input.GetKey(KeyCode.RightControl));
+
     private static void ColumnsByWheel()
     {
-        if (gridArea == null || Plugin.ListView.Value || !gridArea.gameObject.activeInHierarchy)
+        if (gridArea == null || !gridArea.gameObject.activeInHierarchy)
             return;
-        if (!Input.GetKey(KeyCode.LeftControl) && !Input.GetKey(KeyCode.RightControl))
-            return; // no modifier: the page's own scrolling
+        if (!WheelSetsColumns)
+            return; // list view, or no modifier: the page's own scrolling
         float scroll = Input.mouseScrollDelta.y;
         if (Mathf.Abs(scroll) < 0.01f)
             return;
@@ -590,16 +594,7 @@ internal static partial class Window
                     grab.offsetMin = new Vector2(corner / 2f, -band / 2f);
                     grab.offsetMax = new Vector2(-corner / 2f, band / 2f);
                 }
-                // A fully transparent image still gives the strip something to catch the pointer
-                // on.
-                grab.gameObject.AddComponent<Image>().color = new Color(0f, 0f, 0f, 0f);
-
-                // the highlight line, shown while the strip is hovered or dragged
-                var line = Rect(grab, "line").gameObject.AddComponent<Image>();
-                line.sprite = FlatSprite();
-                line.type = Image.Type.Sliced;
-                line.color = new Color(1f, 0.75f, 0.3f, 0.85f);
-                line.raycastTarget = false;
+                var line = GrabLine(grab);
                 if (dx != 0 && dy != 0)
                     At(line.rectTransform, new Vector2(0.5f, 0.5f), new Vector2(0.5f, 0.5f), 0f, 0f, S(8f), S(8f));
                 else if (dx != 0)

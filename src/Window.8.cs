@@ -83,8 +83,7 @@ internal static partial class Window
         {
             if (scroll.content == null || scroll.viewport == null) return;
             // Ctrl + wheel over the grid in grid view changes its columns (ColumnsByWheel) instead.
-            if (scroll == gridScroll && !Plugin.ListView.Value
-                && (Input.GetKey(KeyCode.LeftControl) || Input.GetKey(KeyCode.RightControl))) return;
+            if (scroll == gridScroll && WheelSetsColumns) return;
             // A notch up (+1) moves towards the top, or the left; the normalized position raises
             // onValueChanged, so the grid binds the cards it reaches.
             float by = e.scrollDelta.y * step();
@@ -187,16 +186,24 @@ internal static partial class Window
         }
     }
 
-    /// <summary>The grab strip on the border between the grid and the card.</summary>
-    private static void BuildDivider()
+    /// <summary>A grab strip's see-through catcher and its highlight line, shown while the strip is hovered or dragged.</summary>
+    private static Image GrabLine(RectTransform grab)
     {
-        divider = Rect(body, "divider");
-        divider.gameObject.AddComponent<Image>().color = new Color(0f, 0f, 0f, 0f);
-        var line = Rect(divider, "line").gameObject.AddComponent<Image>();
+        // A fully transparent image still gives the strip something to catch the pointer on.
+        grab.gameObject.AddComponent<Image>().color = new Color(0f, 0f, 0f, 0f);
+        var line = Rect(grab, "line").gameObject.AddComponent<Image>();
         line.sprite = FlatSprite();
         line.type = Image.Type.Sliced;
         line.color = new Color(1f, 0.75f, 0.3f, 0.85f);
         line.raycastTarget = false;
+        return line;
+    }
+
+    /// <summary>The grab strip on the border between the grid and the card.</summary>
+    private static void BuildDivider()
+    {
+        divider = Rect(body, "divider");
+        var line = GrabLine(divider);
         float band = Mathf.Max(8f, S(10f));
         Stretch(line.rectTransform, band / 2f - 1f, 0f, band / 2f - 1f, 0f);
         line.enabled = false;

@@ -12,10 +12,6 @@ namespace AzuCraftyBoxes
     {
         private void Awake() => new Harmony("AzuCraftyBoxes").PatchAll(typeof(Plugin).Assembly);
 
-        // What the inventory and the chests hold together of an item.
-        private static int Held(Player player, string name) =>
-            player.GetInventory().CountItems(name) + UiItemBank.Chests(player).Sum(chest => chest.CountItems(name));
-
         // Where the inventory falls short, the chests' share counts too.
         [HarmonyPatch(typeof(Player), nameof(Player.HaveRequirements))]
         private static class HaveRequirements
@@ -23,8 +19,13 @@ namespace AzuCraftyBoxes
             private static void Postfix(Player __instance, Recipe recipe, int qualityLevel, int amount, ref bool __result)
             {
                 if (__result) return;
+                var chests = UiItemBank.Chests(__instance).ToList();
                 __result = Player.Counted(recipe, __instance.GetCurrentCraftingStation()).All(req =>
-                    Held(__instance, req.m_resItem.m_itemData.m_shared.m_name) >= req.GetAmount(qualityLevel) * amount);
+                {
+                    string name = req.m_resItem.m_itemData.m_shared.m_name;
+                    return __instance.GetInventory().CountItems(name) + chests.Sum(chest => chest.CountItems(name))
+                        >= req.GetAmount(qualityLevel) * amount;
+                });
             }
         }
 
@@ -34,11 +35,12 @@ namespace AzuCraftyBoxes
         {
             private static void Prefix(Player __instance, Recipe recipe, int qualityLevel, int amount)
             {
+                var chests = UiItemBank.Chests(__instance).ToList();
                 foreach (Piece.Requirement req in Player.Counted(recipe, __instance.GetCurrentCraftingStation()))
                 {
                     string name = req.m_resItem.m_itemData.m_shared.m_name;
                     int lacking = req.GetAmount(qualityLevel) * amount - __instance.GetInventory().CountItems(name);
-                    foreach (Inventory chest in UiItemBank.Chests(__instance).ToList())
+                    foreach (Inventory chest in chests)
                     {
                         if (lacking <= 0) break;
                         int taken = Mathf.Min(lacking, chest.CountItems(name));
