@@ -127,6 +127,7 @@ internal static class Program
                 break;
             }
             case "wait": Run(Mathf.RoundToInt(float.Parse(rest) / Dt)); break;
+            case "global": ZoneSystem.instance.m_globalKeys.Add(Enum.Parse<GlobalKeys>(rest)); break;
             case "give": World.Give(words[1], words.Length > 2 ? int.Parse(words[2]) : 1, words.Length > 3 ? int.Parse(words[3]) : 1); break;
             case "set":
             {

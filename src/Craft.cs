@@ -95,7 +95,7 @@ internal static class Craft
         if (!free)
         {
             CraftingStation need = e.Recipe.GetRequiredStation(to);
-            if (need != null
+            if (need != null && !noStations
                 && (station == null || !station.CheckUsable(p, false)))
             {
                 why = Localization.instance.Localize("$msg_missingstation");
@@ -113,7 +113,7 @@ internal static class Craft
                 }
             }
 
-            if (!noStations && !p.HaveRequirements(e.Recipe, false, to, amount))
+            if (!p.HaveRequirements(e.Recipe, false, to, amount))
             {
                 why = Localization.instance.Localize("$msg_missingrequirement");
                 return false;

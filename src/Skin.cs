@@ -90,7 +90,7 @@ internal static class Skin
             atlas = Load(Bytes(folder, "atlas.png"), "atlas", false);
             byte[] lines = Bytes(folder, "atlas.tsv");
             // An atlas without its table is dropped, so Present stays false.
-            if (atlas == null || lines == null) { Plugin.Warn("skin: no atlas, the window uses the game's panels"); atlas = null; return; }
+            if (atlas == null || lines == null) { Plugin.Warn("skin: no atlas, the window uses the game's panels"); if (atlas != null) Object.Destroy(atlas); atlas = null; return; }
             atlas.wrapMode = TextureWrapMode.Clamp;
             foreach (string line in System.Text.Encoding.UTF8.GetString(lines).Split('\n'))
             {
@@ -129,7 +129,7 @@ internal static class Skin
     {
         if (name == null) return null;
         // In the game look a game piece wins; names it lacks fall through to the atlas.
-        if (GameLook) { GameSetup(); if (game.TryGetValue(name, out Piece p)) return p.Sprite; }
+        if (GameLook) { GameSetup(); if (game != null && game.TryGetValue(name, out Piece p)) return p.Sprite; }
         Ensure();
         return sprites.TryGetValue(name, out Sprite s) ? s : null;
     }
@@ -157,7 +157,7 @@ internal static class Skin
     {
         if (img == null || !GameLook) return;
         GameSetup();
-        if (game.TryGetValue(name, out Piece p))
+        if (game != null && game.TryGetValue(name, out Piece p))
         { img.color = p.Color; img.material = p.Material; img.pixelsPerUnitMultiplier = 1f; }
     }
 
@@ -240,7 +240,7 @@ internal static class Skin
         if (GameLook)
         {
             GameSetup();
-            if (game.TryGetValue(name, out Piece g))
+            if (game != null && game.TryGetValue(name, out Piece g))
             {
                 img.sprite = g.Sprite;
                 img.type = UnityEngine.UI.Image.Type.Sliced;   // the game's own pieces are all 9-sliced

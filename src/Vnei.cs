@@ -242,7 +242,9 @@ namespace CraftMenu
             // apply new settings.
             if (ours == ourCategories && category == cat && sortMode == sort) return;
             ours = ourCategories; category = cat; sortMode = sort;
-            try { var search = searchUiField.GetValue(BaseUi); if (search != null) updateSearch.Invoke(search, new object[] { true }); }
+            // Before VNEI has built its browser there is nothing to refresh; it searches with these
+            // settings once built.
+            try { var ui = BaseUi; var search = ui != null ? searchUiField.GetValue(ui) : null; if (search != null) updateSearch.Invoke(search, new object[] { true }); }
             catch (Exception e) { Fail("filter", e); }
         }
 

@@ -427,9 +427,9 @@ internal static partial class Window
             else
             {
                 slot.Amount.text = $"{have}/{need}";
-                // When the NoMap global key is set, the count always shows green, even when have
-                // is below need.
-                slot.Amount.color = (have >= need || (ZoneSystem.instance != null && ZoneSystem.instance.GetGlobalKey(GlobalKeys.NoMap)))
+                // When the NoCraftCost global key is set, the count always shows green, even when
+                // have is below need.
+                slot.Amount.color = (have >= need || (ZoneSystem.instance != null && ZoneSystem.instance.GetGlobalKey(GlobalKeys.NoCraftCost)))
                     ? Green : Red;
             }
         }

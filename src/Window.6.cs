@@ -102,7 +102,7 @@ internal static partial class Window
             Plugin.Debug("tooltip: " + e.Message);
             // In the fallback the tip is the description itself, so the strip below empties it and
             // the text appears only in the description field.
-            tip = entry.Shared.m_description;
+            tip = entry.Shared.m_description ?? "";
         }
         string desc = entry.Shared.m_description ?? "";
         // The description is cut from the front of the tip because the card shows it in its own

@@ -30,6 +30,20 @@ enter
         Assert.Contains("body/card/required/resource/amount: \"40/54\" (red)", run.Screen(1));
         // The card was drawn before the inventory filled: the game's own check answers the click.
         Assert.Contains("[Message] Inventory full", run.Output);
+        // A world that needs no workbench: a bench recipe by hand, though still not without its
+        // resources, whose counts the no-map key leaves red.
+        var world = Run.Of(@"global NoWorkbench
+global NoMap
+open
+type toolbar/search flint knife
+enter
+screen
+type toolbar/search staff
+enter
+screen");
+        Assert.Contains("body/card/craft (button)", world.Screen(0));
+        Assert.Contains("body/card/craft (button, off)", world.Screen(1));
+        Assert.Contains("body/card/required/resource#0/amount: \"0/10\" (red)", world.Screen(1));
     }
 
     [Fact]

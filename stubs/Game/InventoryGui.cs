@@ -202,7 +202,7 @@ public partial class InventoryGui : MonoBehaviour
             player.Message(MessageHud.MessageType.Center, "$inventory_full");
         else
         {
-            if (!player.NoCostCheat()) player.ConsumeResources(m_craftRecipe, quality, amount);
+            if (!player.NoCostCheat() && !ZoneSystem.instance.GetGlobalKey(GlobalKeys.NoCraftCost)) player.ConsumeResources(m_craftRecipe, quality, amount);
             if (m_craftUpgradeItem != null)
             {
                 m_craftUpgradeItem.m_quality = quality;
@@ -234,11 +234,14 @@ public partial class InventoryGui : MonoBehaviour
             && i.m_durability < i.GetMaxDurability(i.m_quality));
     }
 
+    // In a world without the need for workbenches every recipe is made anywhere.
+    private static bool NoWorkbench => ZoneSystem.instance.GetGlobalKey(GlobalKeys.NoWorkbench);
+
     private static bool Here(Recipe recipe, CraftingStation station) =>
-        recipe.m_craftingStation == null || station != null && recipe.m_craftingStation.m_name == station.m_name;
+        recipe.m_craftingStation == null || NoWorkbench || station != null && recipe.m_craftingStation.m_name == station.m_name;
 
     private static bool CanCraft(Player player, CraftingStation station, Recipe recipe, int quality) =>
-        player.HaveRequirements(recipe, false, quality, 1) && (player.NoCostCheat() || recipe.m_craftingStation == null
+        player.HaveRequirements(recipe, false, quality, 1) && (player.NoCostCheat() || NoWorkbench || recipe.m_craftingStation == null
             || station != null && station.GetLevel() >= (station.m_upgrader ? 1 : recipe.GetRequiredStationLevel(quality)));
 
     private static string Name(Recipe recipe) => Localization.instance.Localize(recipe.m_item.m_itemData.m_shared.m_name);

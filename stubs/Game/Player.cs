@@ -34,7 +34,7 @@ public class Player : MonoBehaviour
 
     public bool HaveRequirements(Recipe recipe, bool discover, int qualityLevel, int amount = 1)
     {
-        if (NoCostCheat()) return true;
+        if (NoCostCheat() || ZoneSystem.instance.GetGlobalKey(GlobalKeys.NoCraftCost)) return true;
         foreach (var req in Counted(recipe, m_currentStation))
             if (inventory.CountItems(req.m_resItem.m_itemData.m_shared.m_name) < req.GetAmount(qualityLevel) * amount) return false;
         return true;

@@ -13,7 +13,7 @@ public static class ZInput
     public static bool GetButtonDown(string name) => Pressed.Contains(name);
 }
 
-public enum GlobalKeys { NoWorkbench, NoMap }
+public enum GlobalKeys { NoWorkbench, NoCraftCost, NoMap }
 
 public class ZoneSystem
 {
