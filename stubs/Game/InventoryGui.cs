@@ -202,7 +202,7 @@ public partial class InventoryGui : MonoBehaviour
             player.Message(MessageHud.MessageType.Center, "$inventory_full");
         else
         {
-            if (!player.NoCostCheat() && !ZoneSystem.instance.GetGlobalKey(GlobalKeys.NoCraftCost)) player.ConsumeResources(m_craftRecipe, quality, amount);
+            if (!player.CraftsFree) player.ConsumeResources(m_craftRecipe, quality, amount);
             if (m_craftUpgradeItem != null)
             {
                 m_craftUpgradeItem.m_quality = quality;

@@ -23,6 +23,9 @@ public class Player : MonoBehaviour
 
     public bool NoCostCheat() => m_noCost;
 
+    // Crafting takes nothing: the no-cost cheat, or a world set to no craft cost.
+    internal bool CraftsFree => NoCostCheat() || ZoneSystem.instance.GetGlobalKey(GlobalKeys.NoCraftCost);
+
     public long GetPlayerID() => m_playerID;
 
     public string GetPlayerName() => m_playerName;
@@ -34,7 +37,7 @@ public class Player : MonoBehaviour
 
     public bool HaveRequirements(Recipe recipe, bool discover, int qualityLevel, int amount = 1)
     {
-        if (NoCostCheat() || ZoneSystem.instance.GetGlobalKey(GlobalKeys.NoCraftCost)) return true;
+        if (CraftsFree) return true;
         foreach (var req in Counted(recipe, m_currentStation))
             if (inventory.CountItems(req.m_resItem.m_itemData.m_shared.m_name) < req.GetAmount(qualityLevel) * amount) return false;
         return true;
