@@ -16,7 +16,7 @@ internal static class Recipes
     internal enum Tab { Craft, Upgrade, Dismantle, Vnei }
 
     internal static Tab Current = Tab.Craft;
-    internal static string Category = "all";
+    internal static string Category = Categories.All;
     internal static string Search = "";
 
     internal sealed class Entry
@@ -93,11 +93,11 @@ internal static class Recipes
         };
         // The station level is taken for the quality the item will have
         // after the craft; a new item counts as quality 1.
-        int hashLevel = item != null ? item.m_quality + (Current == Tab.Upgrade ? 1 : 0) : 1;
+        int quality = item != null ? item.m_quality + (Current == Tab.Upgrade ? 1 : 0) : 1;
         // A recipe without a station gets level 0 and sorts first by station. For an upgrade of a
         // quality 2 item the level is asked for quality 3; on the dismantle tab the item's own
         // quality 2 is used.
-        entry.StationLevel = recipe.m_craftingStation != null ? recipe.GetRequiredStationLevel(hashLevel) : 0;
+        entry.StationLevel = recipe.m_craftingStation != null ? recipe.GetRequiredStationLevel(quality) : 0;
         return entry;
     }
 
@@ -113,7 +113,7 @@ internal static class Recipes
         bool favs = Plugin.FavouritesOnly.Value;
         foreach (Entry entry in all)
         {
-            if (Category != "all" && entry.Category != Category) continue;
+            if (Category != Categories.All && entry.Category != Category) continue;
             if (only && !entry.CanCraft) continue;
             // With only-available on, dismantle also leaves out items in the inventory row with y
             // 0.
@@ -158,7 +158,7 @@ internal static class Recipes
     /// Counts come from the whole gathered list, before any filter but the tab.
     /// </summary>
     internal static int CountIn(string category) =>
-        category == "all" ? all.Count : all.Count(e => e.Category == category);
+        category == Categories.All ? all.Count : all.Count(e => e.Category == category);
 }
 
 /// <summary>
@@ -168,12 +168,12 @@ internal static class Recipes
 internal static class Favourites
 {
     private const string Key = "welvotra.craftmenu.favourites";
-    private static System.Collections.Generic.HashSet<string> set;
+    private static HashSet<string> set;
     private static Player owner;
 
     internal static void Forget() { set = null; owner = null; }
 
-    private static System.Collections.Generic.HashSet<string> Set()
+    private static HashSet<string> Set()
     {
         Player player = Player.m_localPlayer;
         // The cache is rebuilt when the local player changes, so each character reads its own
@@ -181,7 +181,7 @@ internal static class Favourites
         if (set == null || owner != player)
         {
             owner = player;
-            set = new System.Collections.Generic.HashSet<string>(System.StringComparer.OrdinalIgnoreCase);
+            set = new HashSet<string>(System.StringComparer.OrdinalIgnoreCase);
             // Stored as one comma-joined string; empty pieces are skipped, and names match
             // case-insensitively.
             if (player != null && player.m_customData.TryGetValue(Key, out string s))
@@ -201,49 +201,4 @@ internal static class Favourites
         // Written back on every toggle; with no player the change lives only in the cache.
         if (owner != null) owner.m_customData[Key] = string.Join(",", s);
     }
-}
-
-internal static class Sorting
-{
-    internal static readonly (string Ru, string En)[] Names =
-    {
-        ("По умолчанию", "Default"),
-        ("По имени", "By name"),
-        ("По уровню станции", "By station level"),
-        ("По биому", "By biome"),
-        ("По весу", "By weight")
-    };
-
-    /// <summary>
-    /// An index out of range gives an empty name.
-    /// </summary>
-    internal static string Name(int i) => i < 0 || i >= Names.Length ? "" : Plugin.T(Names[i].Ru, Names[i].En);
-
-    /// <summary>
-    /// Each mode chains keys until one differs. The default puts craftable entries first, then the
-    /// recipe's list weight, name and quality.
-    /// </summary>
-    internal static System.Comparison<Recipes.Entry> Of(int mode) => mode switch
-    {
-        1 => (a, b) => Chain(ByName(a, b), ByLevel(a, b)),
-        2 => (a, b) => Chain(ByStation(a, b), ByName(a, b), ByLevel(a, b)),
-        3 => (a, b) => Chain(ByBiome(a, b), ByStation(a, b), ByName(a, b), ByLevel(a, b)),
-        4 => (a, b) => Chain(ByWeight(a, b), ByName(a, b), ByLevel(a, b)),
-        _ => (a, b) => Chain(ByCraftable(a, b), ByWeightKey(a, b), ByName(a, b), ByLevel(a, b)),
-    };
-
-    private static int Chain(params int[] results) { foreach (int r in results) if (r != 0) return r; return 0; }
-    /// <summary>
-    /// b before a, so true sorts ahead of false.
-    /// </summary>
-    private static int ByCraftable(Recipes.Entry a, Recipes.Entry b) => b.CanCraft.CompareTo(a.CanCraft);
-    private static int ByWeightKey(Recipes.Entry a, Recipes.Entry b) => a.Recipe.m_listSortWeight.CompareTo(b.Recipe.m_listSortWeight);
-    private static int ByName(Recipes.Entry a, Recipes.Entry b) => string.Compare(a.Name, b.Name, System.StringComparison.CurrentCultureIgnoreCase);
-    /// <summary>
-    /// Higher quality first; entries without an item compare equal here.
-    /// </summary>
-    private static int ByLevel(Recipes.Entry a, Recipes.Entry b) => a.Item == null || b.Item == null ? 0 : b.Item.m_quality.CompareTo(a.Item.m_quality);
-    private static int ByStation(Recipes.Entry a, Recipes.Entry b) => a.StationLevel.CompareTo(b.StationLevel);
-    private static int ByBiome(Recipes.Entry a, Recipes.Entry b) => Biomes.Of(a.Recipe).CompareTo(Biomes.Of(b.Recipe));
-    private static int ByWeight(Recipes.Entry a, Recipes.Entry b) => a.Recipe.m_item.m_itemData.m_shared.m_weight.CompareTo(b.Recipe.m_item.m_itemData.m_shared.m_weight);
 }

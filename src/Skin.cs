@@ -34,8 +34,8 @@ internal static class Skin
         // A replacement skin may sit in CraftMenu/skin or in skin under the plugin folder.
         foreach (string folder in new[]
         {
-            System.IO.Path.Combine(System.IO.Path.Combine(Plugin.Folder, "CraftMenu"), "skin"),
-            System.IO.Path.Combine(Plugin.Folder, "skin")
+            Path.Combine(Path.Combine(Plugin.Folder, "CraftMenu"), "skin"),
+            Path.Combine(Plugin.Folder, "skin")
         })
         {
             // The first folder that holds atlas.png wins; without one the embedded resources are
@@ -150,7 +150,7 @@ internal static class Skin
     /// <summary>
     /// Null sprites are not stored, so a missing game piece falls back like an unknown name.
     /// </summary>
-    internal static void ar(string n, Sprite s, Color c, Material m = null)
+    internal static void AddPiece(string n, Sprite s, Color c, Material m = null)
     { if (s != null) game[n] = new Piece { Sprite = s, Color = c, Material = m }; }
 
     public static void Tint(UnityEngine.UI.Image img, string name)
@@ -171,27 +171,27 @@ internal static class Skin
         try
         {
             UnityEngine.UI.Image outer = gui.m_crafting.transform.Find("Bkg")?.GetComponent<UnityEngine.UI.Image>();
-            if (outer != null) ar("panel_outer", outer.sprite, outer.color, outer.material);
+            if (outer != null) AddPiece("panel_outer", outer.sprite, outer.color, outer.material);
             UnityEngine.UI.Image inset = gui.m_recipeDecription.transform.parent.GetComponent<UnityEngine.UI.Image>();
             if (inset != null)
             {
-                ar("panel_inset", inset.sprite, inset.color, inset.material);
+                AddPiece("panel_inset", inset.sprite, inset.color, inset.material);
                 // The one inset sprite serves several pieces; the slot and requirement cells
                 // darken it with their own colours.
-                ar("card_panel", inset.sprite, inset.color, inset.material);
-                ar("toolbar", inset.sprite, inset.color, inset.material);
-                ar("tooltip", inset.sprite, inset.color, inset.material);
-                ar("header_plain", inset.sprite, inset.color, inset.material);
-                ar("slot_normal", inset.sprite, new Color(0, 0, 0, 0.6f), inset.material);
-                ar("req_cell", inset.sprite, new Color(0, 0, 0, 0.55f), inset.material);
+                AddPiece("card_panel", inset.sprite, inset.color, inset.material);
+                AddPiece("toolbar", inset.sprite, inset.color, inset.material);
+                AddPiece("tooltip", inset.sprite, inset.color, inset.material);
+                AddPiece("header_plain", inset.sprite, inset.color, inset.material);
+                AddPiece("slot_normal", inset.sprite, new Color(0, 0, 0, 0.6f), inset.material);
+                AddPiece("req_cell", inset.sprite, new Color(0, 0, 0, 0.55f), inset.material);
             }
             UnityEngine.UI.Image slot = gui.m_playerGrid != null && gui.m_playerGrid.m_elementPrefab != null
                 ? gui.m_playerGrid.m_elementPrefab.transform.Find("selected")?.GetComponent<UnityEngine.UI.Image>() : null;
             if (slot != null)
             {
-                ar("slot_selected", slot.sprite, slot.color, slot.material);
-                ar("slot_hover", slot.sprite, new Color(slot.color.r, slot.color.g, slot.color.b, 0.5f), slot.material);
-                ar("category_selected", slot.sprite, slot.color, slot.material);
+                AddPiece("slot_selected", slot.sprite, slot.color, slot.material);
+                AddPiece("slot_hover", slot.sprite, new Color(slot.color.r, slot.color.g, slot.color.b, 0.5f), slot.material);
+                AddPiece("category_selected", slot.sprite, slot.color, slot.material);
             }
             UnityEngine.UI.Button button = gui.m_craftButton;
             if (button != null && button.image != null)
@@ -199,24 +199,24 @@ internal static class Skin
                 var ss = button.spriteState;
                 Sprite hov = ss.highlightedSprite != null ? ss.highlightedSprite : button.image.sprite;
                 foreach (string a in new[] { "utility_normal", "button_normal", "dropdown", "checkbox_empty" })
-                    ar(a, button.image.sprite, button.image.color, button.image.material);
+                    AddPiece(a, button.image.sprite, button.image.color, button.image.material);
                 foreach (string a in new[] { "utility_selected", "button_selected" })
-                    ar(a, hov, button.image.color, button.image.material);
-                ar("button_pressed", ss.pressedSprite != null ? ss.pressedSprite : hov, button.image.color, button.image.material);
+                    AddPiece(a, hov, button.image.color, button.image.material);
+                AddPiece("button_pressed", ss.pressedSprite != null ? ss.pressedSprite : hov, button.image.color, button.image.material);
             }
             UnityEngine.UI.Button tab = gui.m_tabCraft;
             if (tab != null && tab.image != null)
             {
                 var ss = tab.spriteState;
-                ar("tab_normal", tab.image.sprite, tab.image.color, tab.image.material);
+                AddPiece("tab_normal", tab.image.sprite, tab.image.color, tab.image.material);
                 // The tab's disabled sprite is preferred for the selected look, the pressed one
                 // otherwise.
-                ar("tab_selected", ss.disabledSprite != null ? ss.disabledSprite : ss.pressedSprite, tab.image.color, tab.image.material);
-                ar("tab_hover", ss.highlightedSprite != null ? ss.highlightedSprite : tab.image.sprite, tab.image.color, tab.image.material);
+                AddPiece("tab_selected", ss.disabledSprite != null ? ss.disabledSprite : ss.pressedSprite, tab.image.color, tab.image.material);
+                AddPiece("tab_hover", ss.highlightedSprite != null ? ss.highlightedSprite : tab.image.sprite, tab.image.color, tab.image.material);
             }
             UnityEngine.UI.Image input = TextInput.instance != null && TextInput.instance.m_inputField != null
                 ? TextInput.instance.m_inputField.image : null;
-            if (input != null) ar("input", input.sprite, input.color, input.material);
+            if (input != null) AddPiece("input", input.sprite, input.color, input.material);
         }
         catch (System.Exception e) { Plugin.Warn("game look: " + e.Message); }
         // Pieces found before an exception are kept and counted.

@@ -237,7 +237,7 @@ namespace CraftMenu
         {
             if (!Ordered || !Attached) return;
             // A null category means "all".
-            cat = cat ?? "all";
+            cat = cat ?? Categories.All;
             // Nothing changed, so there is no refresh; the refresh is what lets Order and Shown
             // apply new settings.
             if (ours == ourCategories && category == cat && sortMode == sort) return;
@@ -254,7 +254,7 @@ namespace CraftMenu
             int n = 0;
             // Only items that Order has already keyed are counted, so before the first search this
             // is 0.
-            foreach (var k in keys.Values) if (cat == "all" || k.Category == cat) n++;
+            foreach (var k in keys.Values) if (cat == Categories.All || k.Category == cat) n++;
             return n;
         }
 
@@ -265,7 +265,7 @@ namespace CraftMenu
             // the list is untouched.
             if (!__result || !ours) return;
             string c = category;
-            if (c == "all") return;
+            if (c == Categories.All) return;
             // An item without a key yet is hidden under any category but "all".
             if (!keys.TryGetValue(item, out var k) || k.Category != c) __result = false;
         }
@@ -332,24 +332,24 @@ namespace CraftMenu
         {
             switch (mode) {
             case 1:           // name, then the order seen
-                return (a, b) => au(at(a, b), a.Index.CompareTo(b.Index));
+                return (a, b) => Chain(ByName(a, b), a.Index.CompareTo(b.Index));
             case 2:           // station: station level, then name
-                return (a, b) => au(a.Station.CompareTo(b.Station), at(a, b), a.Index.CompareTo(b.Index));
+                return (a, b) => Chain(a.Station.CompareTo(b.Station), ByName(a, b), a.Index.CompareTo(b.Index));
             case 3:           // biome: biome, then station level, then name
-                return (a, b) => au(a.Biome.CompareTo(b.Biome), a.Station.CompareTo(b.Station), at(a, b), a.Index.CompareTo(b.Index));
+                return (a, b) => Chain(a.Biome.CompareTo(b.Biome), a.Station.CompareTo(b.Station), ByName(a, b), a.Index.CompareTo(b.Index));
             case 4:           // weight: weight, then name
-                return (a, b) => au(a.Weight.CompareTo(b.Weight), at(a, b), a.Index.CompareTo(b.Index));
+                return (a, b) => Chain(a.Weight.CompareTo(b.Weight), ByName(a, b), a.Index.CompareTo(b.Index));
             default:          // the order seen
                 return (a, b) => a.Index.CompareTo(b.Index);
             }
         }
 
-        static int at(Key a, Key b) => string.Compare(a.Name, b.Name, StringComparison.CurrentCultureIgnoreCase);
+        static int ByName(Key a, Key b) => string.Compare(a.Name, b.Name, StringComparison.CurrentCultureIgnoreCase);
         /// <summary>
-        /// This returns the first non-zero result, e.g. au(0, -1, 1) = -1; all arguments are
+        /// This returns the first non-zero result, e.g. Chain(0, -1, 1) = -1; all arguments are
         /// evaluated first.
         /// </summary>
-        internal static int au(params int[] r) { foreach (var n in r) if (n != 0) return n; return 0; }
+        internal static int Chain(params int[] r) { foreach (var n in r) if (n != 0) return n; return 0; }
 
         // Gives their browser back to the given panel
         internal static void Release(Transform panel)
@@ -401,7 +401,7 @@ namespace CraftMenu
         static readonly Dictionary<object, Key> keys = new Dictionary<object, Key>(new Same());
         // the sort mode and list size last sorted
         static int sortedMode = -1, sortedCount = -1;
-        static volatile string category = "all";
+        static volatile string category = Categories.All;
         private static volatile bool ours;
         /// <summary>
         /// 0 falls to the default: the order seen.

@@ -25,8 +25,8 @@ namespace CraftMenu
         /// </summary>
         static bool VneiOurs => Vnei.Ordered && Plugin.VneiCategories.Value;
 
-        /// <summary>The body shows what its tab holds, and only that: EI's catalogue and bar
-        /// while EI is there, our categories on top while the user lets us do that too.</summary>
+        /// <summary>The body shows what its tab holds, and only that: VNEI's catalogue and bar
+        /// while VNEI is there, our categories on top while the user lets us do that too.</summary>
         static void ShowPages()
         {
             // Toggles only on a real change, so parts already in the right state don't get
@@ -68,8 +68,8 @@ namespace CraftMenu
             Vnei.Adopt(vneiArea);
         }
 
-        /// <summary>Our own categories are back - or they stepped aside: switching EI's grouping
-        /// off puts the recipes back on EI's tab too, built by its page we had adopted.</summary>
+        /// <summary>Our own categories are back - or they stepped aside: switching VNEI's grouping
+        /// off puts the recipes back on VNEI's tab too, built by its page we had adopted.</summary>
         internal static void VneiChoices()
         {
             // Outside the catalogue tab, or before the window is built, there is nothing here to
@@ -485,14 +485,14 @@ namespace CraftMenu
 
             float pagerH = S(30);
             // This is the list's width: the body less the card and the gap between them.
-            float cardPart = W - 2f * Pad - cardWidth - Gap; // the list gets what the card leaves of the body
+            float listWidth = W - 2f * Pad - cardWidth - Gap; // the list gets what the card leaves of the body
             gridArea.anchorMin = new Vector2(0, 0);
             gridArea.anchorMax = new Vector2(0, 1);
             gridArea.pivot = new Vector2(0, 1);
             gridArea.anchoredPosition = Vector2.zero;
             // The list leaves room below for the count row plus 6.
-            gridArea.sizeDelta = new Vector2(cardPart, -(pagerH + 6));
-            At(pager, new Vector2(0, 0), new Vector2(0, 0), 0, 0, cardPart, pagerH);
+            gridArea.sizeDelta = new Vector2(listWidth, -(pagerH + 6));
+            At(pager, new Vector2(0, 0), new Vector2(0, 0), 0, 0, listWidth, pagerH);
             card.anchorMin = new Vector2(1, 0);
             card.anchorMax = new Vector2(1, 1);
             card.pivot = new Vector2(1, 1);
@@ -503,7 +503,7 @@ namespace CraftMenu
 
             // The width the cells can use: the viewport's insets of 10 on each side and the 12 for
             // the scrollbar are taken out.
-            float inner = cardPart - 2f * S(10) - S(12);
+            float inner = listWidth - 2f * S(10) - S(12);
             bool list = Plugin.ListView.Value;
             float gap = S(6);                // space between cells
             float rowHeight = SG(44);        // a row of the list view

@@ -119,10 +119,10 @@ internal static partial class Window
       f.placeholder = ph;
     }
     Image img = f.GetComponent<Image>();
-    Sprite sl = Skin.Get("input");
-    if (img != null && sl != null)
+    Sprite inputSprite = Skin.Get("input");
+    if (img != null && inputSprite != null)
     {
-      img.sprite = sl;
+      img.sprite = inputSprite;
       img.type = Image.Type.Sliced;
       img.color = Color.white;
       // A sliced skin sprite is not tinted by selection states.
@@ -134,7 +134,7 @@ internal static partial class Window
       // Auto sizing is turned off so that F(17) holds for the text and the placeholder alike.
       t.enableAutoSizing = false;
     }
-    if (f.placeholder is TMP_Text ph2) { Say(ph2, placeholderRu, placeholderEn); }
+    if (f.placeholder is TMP_Text placeholder) { Say(placeholder, placeholderRu, placeholderEn); }
     return f;
   }
 
@@ -422,9 +422,9 @@ internal static partial class Window
 
     RectTransform station = Rect(header, "station");
     At(station, new Vector2(1, .5f), new Vector2(1, .5f), -S(14f), 0, S(200f), h - S(12f));
-    RectTransform si = Rect(station, "icon");
-    At(si, new Vector2(0, .5f), new Vector2(0, .5f), 0, 0, S(40f), S(40f));
-    stationIcon = si.gameObject.AddComponent<Image>();
+    RectTransform iconRect = Rect(station, "icon");
+    At(iconRect, new Vector2(0, .5f), new Vector2(0, .5f), 0, 0, S(40f), S(40f));
+    stationIcon = iconRect.gameObject.AddComponent<Image>();
     stationIcon.preserveAspect = true;
     stationIcon.raycastTarget = false;
     stationIcon.material = inv.m_craftingStationIcon != null ? inv.m_craftingStationIcon.material : null;
@@ -491,11 +491,11 @@ internal static partial class Window
     catch (Exception e) { Plugin.Debug("repair: " + e.Message); }
     if (repair.interactable != can) { repair.interactable = can; }
     Image mark = repair.transform.Find("icon").GetComponent<Image>();
-    Button grey = inv.m_repairButton;
+    Button gameButton = inv.m_repairButton;
     // The disabled look is taken from the game's own repair button when it tints by colour.
     // Otherwise a half-transparent grey is used.
-    Color off = grey != null && grey.transition == Selectable.Transition.ColorTint
-      ? grey.colors.disabledColor * grey.colors.colorMultiplier : new Color(.78f, .78f, .78f, .5f);
+    Color off = gameButton != null && gameButton.transition == Selectable.Transition.ColorTint
+      ? gameButton.colors.disabledColor * gameButton.colors.colorMultiplier : new Color(.78f, .78f, .78f, .5f);
     Color want = can ? Color.white : off;
     if (mark.color != want) { mark.color = want; }
   }

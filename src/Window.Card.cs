@@ -53,12 +53,12 @@ internal static partial class Window
         {
             var vnei = MakeButton(card, "vnei", "button_normal", "button_selected", "button_pressed", new Color(0f, 0f, 0f, 0.5f));
             At((RectTransform)vnei.transform, new Vector2(1, 1), new Vector2(1, 1), -p, -p + S(4f), S(74f), S(26f));
-            var veic = Rect(vnei.transform, "icon");
-            At(veic, new Vector2(0, 0.5f), new Vector2(0, 0.5f), S(5f), 0f, S(18f), S(18f));
-            Skin.Icon(veic.gameObject, "search");
-            var vneit = Label(vnei.transform, "text", FontKind.Serif, 13f, TextAlignmentOptions.Center, Gold, true, false);
-            Stretch(vneit.rectTransform, S(24f), 0f, S(4f), 0f);
-            vneit.text = "VNEI";
+            var vneiIcon = Rect(vnei.transform, "icon");
+            At(vneiIcon, new Vector2(0, 0.5f), new Vector2(0, 0.5f), S(5f), 0f, S(18f), S(18f));
+            Skin.Icon(vneiIcon.gameObject, "search");
+            var vneiText = Label(vnei.transform, "text", FontKind.Serif, 13f, TextAlignmentOptions.Center, Gold, true, false);
+            Stretch(vneiText.rectTransform, S(24f), 0f, S(4f), 0f);
+            vneiText.text = "VNEI";
             vnei.onClick.AddListener(OpenInVnei);
             Tooltip(vnei, "Открыть предмет в VNEI: где добыть, куда идёт", "Open the item in VNEI: where to get it, what it goes into");
         }
@@ -96,16 +96,16 @@ internal static partial class Window
         portraitIcon.material = inv.m_recipeIcon != null ? inv.m_recipeIcon.material : null;
 
         // the 3D tick, sitting on the portrait's own corner
-        var more = MakeButton(portNode, "3d", Skin.Get("checkbox_empty") != null ? "checkbox_empty" : "utility_normal",
+        var tick3D = MakeButton(portNode, "3d", Skin.Get("checkbox_empty") != null ? "checkbox_empty" : "utility_normal",
             null, null, new Color(0f, 0f, 0f, 0.5f));
-        At((RectTransform)more.transform, new Vector2(1, 0), new Vector2(1, 0), -amountGap, amountGap, S(26f), S(26f));
-        var moreMarkRect = Rect(more.transform, "mark");
-        Stretch(moreMarkRect, 3, 3, 3, 3);
-        portraitMark = Skin.Icon(moreMarkRect.gameObject, "check");
-        more.onClick.AddListener(() => { Plugin.Portrait3D.Value = !Plugin.Portrait3D.Value; });
-        var moreText = Label(portNode, "3d label", FontKind.Serif, 13f, TextAlignmentOptions.MidlineRight, Text, true, false);
-        At(moreText.rectTransform, new Vector2(1, 0), new Vector2(1, 0), -amountGap - S(30f), amountGap, S(40f), S(26f));
-        moreText.text = "3D";
+        At((RectTransform)tick3D.transform, new Vector2(1, 0), new Vector2(1, 0), -amountGap, amountGap, S(26f), S(26f));
+        var tick3DMark = Rect(tick3D.transform, "mark");
+        Stretch(tick3DMark, 3, 3, 3, 3);
+        portraitMark = Skin.Icon(tick3DMark.gameObject, "check");
+        tick3D.onClick.AddListener(() => { Plugin.Portrait3D.Value = !Plugin.Portrait3D.Value; });
+        var tick3DLabel = Label(portNode, "3d label", FontKind.Serif, 13f, TextAlignmentOptions.MidlineRight, Text, true, false);
+        At(tick3DLabel.rectTransform, new Vector2(1, 0), new Vector2(1, 0), -amountGap - S(30f), amountGap, S(40f), S(26f));
+        tick3DLabel.text = "3D";
 
         star = Utility(portNode, "star", "favorite", S(36f), S(22f));
         At((RectTransform)star.transform, new Vector2(1, 1), new Vector2(1, 1), -amountGap, -amountGap, S(36f), S(36f));
@@ -223,9 +223,9 @@ internal static partial class Window
         var reqY = p + craftH + amountGap + amountH + amountGap;
         reqRow = Rect(card, "required");
         At(reqRow, new Vector2(0, 0), new Vector2(0, 0), p, reqY, cardWidth - 2 * p, reqH);
-        var reqCfg = Skin.Panel(reqRow.gameObject, "requirements_panel", new Color(0f, 0f, 0f, 0f));
+        var reqPanel = Skin.Panel(reqRow.gameObject, "requirements_panel", new Color(0f, 0f, 0f, 0f));
         // The panel is always added but only drawn when the skin has a requirements_panel sprite.
-        reqCfg.enabled = Skin.Get("requirements_panel") != null;
+        reqPanel.enabled = Skin.Get("requirements_panel") != null;
         var reqLayout = reqRow.gameObject.AddComponent<GridLayoutGroup>();
         // RectOffset takes ints, so the scaled padding is truncated here.
         var gridPad = (int)S(8f);
@@ -241,8 +241,8 @@ internal static partial class Window
         reqHeader = Rect(card, "required header");
         At(reqHeader, new Vector2(0, 0), new Vector2(0, 0), p, reqY + reqH + S(2f), cardWidth - 2 * p, headerH);
         // ornament behind the title
-        var reqHeaderCfg = Skin.Panel(reqHeader.gameObject, "header_ornament", new Color(0f, 0f, 0f, 0.35f));
-        reqHeaderCfg.raycastTarget = false;
+        var reqHeaderPanel = Skin.Panel(reqHeader.gameObject, "header_ornament", new Color(0f, 0f, 0f, 0.35f));
+        reqHeaderPanel.raycastTarget = false;
         reqTitle = Label(reqHeader, "title", FontKind.Serif, 16f, TextAlignmentOptions.Center, Gold, true, true);
         Stretch(reqTitle.rectTransform, 0, 0, 0, 0);
         // everything between the requirements header and the titles is the text
@@ -322,7 +322,7 @@ internal static partial class Window
 
     private static void SetAmount(int n)
     {
-        var max = 99;
+        var max = Craft.MaxAmount;
         // Dismantling is capped at the selected stack size, and at least 1 even when the stack is
         // 0. Every other tab is capped at 99.
         if (selected != null && Recipes.Current == Recipes.Tab.Dismantle && selected.Item != null)

@@ -362,7 +362,7 @@ internal static partial class Window
                 try { inv.SetRecipe(idx, false); } catch { }
         }
         if (selected != null)
-            Craft.Amount = Mathf.Min(Craft.Amount, Recipes.Current == Recipes.Tab.Dismantle && selected.Item != null ? Mathf.Max(1, selected.Item.m_stack) : 99);
+            Craft.Amount = Mathf.Min(Craft.Amount, Recipes.Current == Recipes.Tab.Dismantle && selected.Item != null ? Mathf.Max(1, selected.Item.m_stack) : Craft.MaxAmount);
         Fill();
         RefreshCard();
         RefreshToolbar();
@@ -486,7 +486,7 @@ internal static partial class Window
         ink.raycastTarget = false;
         // The dark inner fill is only drawn when the skin is not the game look.
         ink.enabled = !Skin.GameLook;
-        foldName = Label(foldBar, "name", Window.FontKind.Norse, 18, TextAlignmentOptions.MidlineLeft, UiLook.Tint("title", Title));
+        foldName = Label(foldBar, "name", FontKind.Norse, 18, TextAlignmentOptions.MidlineLeft, UiLook.Tint("title", Title));
         Stretch(foldName.rectTransform, S(16f), 0f, FoldHeight + S(10f), 0f);
         var arrow = Utility(foldBar, "arrow", "chevron_down", FoldHeight - S(6f), S(18f));
         At((RectTransform)arrow.transform, new Vector2(1f, 0.5f), new Vector2(1f, 0.5f), -S(6f), 0f, FoldHeight - S(6f), FoldHeight - S(6f));
@@ -613,7 +613,7 @@ internal static partial class Window
                 }
                 line.enabled = false;
 
-                var edge = grab.gameObject.AddComponent<Window.Edge>();
+                var edge = grab.gameObject.AddComponent<Edge>();
                 edge.X = dx;
                 edge.Y = dy;
                 edge.Line = line;

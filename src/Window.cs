@@ -191,7 +191,7 @@ namespace CraftMenu
                 : screen - 200f;
             // On a 1080 screen the height stays between 560 and 1050.
             H0 = Mathf.Clamp(H0, 560f, screen - 30f);
-            W0 = Plugin.Wide.Value ? 940f : 640f;
+            W0 = Plugin.Wide.Value ? Plugin.WideWidth : Plugin.NarrowWidth;
 
             // Never more than six tenths of the screen's width.
             if (parent != null)
@@ -200,7 +200,7 @@ namespace CraftMenu
 
             // The range a drag (and, below, /height/) may take it over, between the
             // smallest usable and the screen's width.
-            minW = Mathf.Min(640f, W0);
+            minW = Mathf.Min(Plugin.NarrowWidth, W0);
             maxW = parent != null ? Mathf.Max(minW, Mathf.Round(parent.rect.width - 20f)) : minW * 2f;
             // The smallest height is 85% of the stock, at least 560, but never above the stock.
             // Example: H0 876 gives 745.
@@ -396,20 +396,20 @@ namespace CraftMenu
         {
             if (root == null || frame == null) return;
 
-            var carArea = inv != null ? inv.m_infoPanel as RectTransform : null;
+            var strip = inv != null ? inv.m_infoPanel as RectTransform : null;
             float shift = 0f;
-            if (Centred(carArea))
+            if (Centred(strip))
             {
                 float middle = Middle(frame.rect.width, out float wanted);
                 shift = middle - frame.rect.center.x;
                 // When the screen edge pushes the interface away from the strip's centre, the
                 // strip's parts lean by the same remainder so they stay under it.
-                Lean(carArea, shift - Mathf.Round(wanted));
+                Lean(strip, shift - Mathf.Round(wanted));
             }
-            else if (carArea != null)
+            else if (strip != null)
             {
                 // With centring off or the strip hidden, any earlier lean is taken back.
-                Lean(carArea, 0f);
+                Lean(strip, 0f);
             }
 
             // The offsets are rewritten only when the shift changes.
