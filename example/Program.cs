@@ -17,22 +17,22 @@ internal static class Program
 {
     private const float Dt = 1f / 60f;
     /// <summary>The field that has the keyboard.</summary>
-    private static TMP_InputField keyboard;
+    private static TMP_InputField focusedField;
 
     private static int Main(string[] args)
     {
         CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
-        int at = Array.IndexOf(args, "--chests");
+        int chestsArg = Array.IndexOf(args, "--chests");
         if (args.Contains("--vnei")) Chainloader.Load(Assembly.Load("VNEI").GetType("VNEI.Plugin"));
         Chainloader.Load(typeof(CraftMenu.Plugin));
-        if (at >= 0) Chainloader.Load(Assembly.Load("AzuCraftyBoxes").GetType("AzuCraftyBoxes.Plugin"));
+        if (chestsArg >= 0) Chainloader.Load(Assembly.Load("AzuCraftyBoxes").GetType("AzuCraftyBoxes.Plugin"));
         if (args.Contains("--look"))
         {
             // Another mod that supplies the window's look: it is handed the window's root, and tints the title and the gold parts.
             CraftMenu.UiLook.WindowCreated += root => Console.WriteLine("[look] window created: " + root.name);
             CraftMenu.UiLook.Color = role => role is "title" or "gold" ? new Color(0.9f, 0.2f, 0.2f) : default;
         }
-        World.Build(at >= 0 && at + 1 < args.Length ? args[at + 1] : null);
+        World.Build(chestsArg >= 0 && chestsArg + 1 < args.Length ? args[chestsArg + 1] : null);
         Run(8);
         string line;
         while ((line = Console.ReadLine()) != null)
@@ -82,8 +82,8 @@ internal static class Program
                 var field = part != null ? part.GetComponent<TMP_InputField>() : null;
                 if (part == null) return;
                 if (field == null) { Console.WriteLine("cannot: no field there"); return; }
-                if (keyboard != null && keyboard != field) keyboard.DeactivateInputField();
-                keyboard = field;
+                if (focusedField != null && focusedField != field) focusedField.DeactivateInputField();
+                focusedField = field;
                 field.ActivateInputField();
                 string typed = string.Join(" ", words.Skip(1 + cut));
                 // No text: the field is emptied, as selecting all and deleting does.
@@ -91,9 +91,9 @@ internal static class Program
                 break;
             }
             case "enter":
-                if (keyboard == null) { Console.WriteLine("cannot: no field has the keyboard"); return; }
-                keyboard.DeactivateInputField();
-                keyboard = null;
+                if (focusedField == null) { Console.WriteLine("cannot: no field has the keyboard"); return; }
+                focusedField.DeactivateInputField();
+                focusedField = null;
                 break;
             case "key":
                 ZInput.Pressed.Add(rest);
@@ -140,12 +140,12 @@ internal static class Program
             {
                 var entry = Setting(words[1]);
                 if (entry == null) return;
-                var own = entry.Description.Tags.FirstOrDefault(t => t?.GetType().GetField("CustomDrawer") != null);
-                if (own == null) { Console.WriteLine("cannot: " + words[1] + " has no drawer of its own"); return; }
+                var drawerTag = entry.Description.Tags.FirstOrDefault(t => t?.GetType().GetField("CustomDrawer") != null);
+                if (drawerTag == null) { Console.WriteLine("cannot: " + words[1] + " has no drawer of its own"); return; }
                 string text = rest.Substring(words[1].Length).Trim();
                 GUILayout.Pressed = text == "default";
                 GUILayout.Typed = text == "default" ? null : text;
-                ((Action<ConfigEntryBase>)own.GetType().GetField("CustomDrawer").GetValue(own))(entry);
+                ((Action<ConfigEntryBase>)drawerTag.GetType().GetField("CustomDrawer").GetValue(drawerTag))(entry);
                 GUILayout.Pressed = false;
                 GUILayout.Typed = null;
                 break;

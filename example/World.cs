@@ -4,7 +4,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using Type = ItemDrop.ItemData.ItemType;
+using ItemType = ItemDrop.ItemData.ItemType;
 
 namespace Example;
 
@@ -34,54 +34,54 @@ internal static class World
             ("TrophyTheElder", "The Elder trophy", "Трофей: Древний"), ("TrophyBonemass", "Bonemass trophy", "Трофей: Костяная масса"),
             ("TrophyDragonQueen", "Moder trophy", "Трофей: Модер"), ("TrophyGoblinKing", "Yagluth trophy", "Трофей: Яглут"),
             ("TrophySeekerQueen", "The Queen trophy", "Трофей: Королева"), ("TrophyFader", "Fader trophy", "Трофей: Фейдер") })
-            Item(prefab, en, ru, Type.Trophy, 20);
-        Item("Wood", "Wood", "Древесина", Type.Material, 50, 0.5f);
-        Item("Stone", "Stone", "Камень", Type.Material, 50);
-        Item("Resin", "Resin", "Смола", Type.Material, 50, 0.3f);
-        Item("Flint", "Flint", "Кремень", Type.Material, 50);
-        Item("LeatherScraps", "Leather scraps", "Обрезки кожи", Type.Material, 50, 0.5f);
-        Item("DeerHide", "Deer hide", "Оленья шкура", Type.Material, 50);
-        Item("RawMeat", "Raw meat", "Сырое мясо", Type.Material, 20);
-        Item("Honey", "Honey", "Мёд", Type.Material, 50, 0.2f);
-        Item("FineWood", "Fine wood", "Тонкая древесина", Type.Material, 50, 0.5f);
-        Item("SurtlingCore", "Surtling core", "Ядро суртлинга", Type.Material, 50);
-        Item("Copper", "Copper", "Медь", Type.Material, 50);
-        Item("Tin", "Tin", "Олово", Type.Material, 50);
-        Item("Iron", "Iron", "Железо", Type.Material, 50);
+            Item(prefab, en, ru, ItemType.Trophy, 20);
+        Item("Wood", "Wood", "Древесина", ItemType.Material, 50, 0.5f);
+        Item("Stone", "Stone", "Камень", ItemType.Material, 50);
+        Item("Resin", "Resin", "Смола", ItemType.Material, 50, 0.3f);
+        Item("Flint", "Flint", "Кремень", ItemType.Material, 50);
+        Item("LeatherScraps", "Leather scraps", "Обрезки кожи", ItemType.Material, 50, 0.5f);
+        Item("DeerHide", "Deer hide", "Оленья шкура", ItemType.Material, 50);
+        Item("RawMeat", "Raw meat", "Сырое мясо", ItemType.Material, 20);
+        Item("Honey", "Honey", "Мёд", ItemType.Material, 50, 0.2f);
+        Item("FineWood", "Fine wood", "Тонкая древесина", ItemType.Material, 50, 0.5f);
+        Item("SurtlingCore", "Surtling core", "Ядро суртлинга", ItemType.Material, 50);
+        Item("Copper", "Copper", "Медь", ItemType.Material, 50);
+        Item("Tin", "Tin", "Олово", ItemType.Material, 50);
+        Item("Iron", "Iron", "Железо", ItemType.Material, 50);
 
         // What is crafted: its recipe, what it takes at quality 1 and more a quality up.
-        Weapon(Made("Club", "Club", "Дубина", Type.OneHandedWeapon, "A heavy stick.", "Тяжёлая палка.", null, 1, ("Wood", 6, 3)), Skills.SkillType.Clubs, 12, 4);
-        Weapon(Made("AxeStone", "Stone axe", "Каменный топор", Type.OneHandedWeapon, "Fells trees, slowly.", "Рубит деревья, неспешно.", null, 1, ("Wood", 5, 2), ("Stone", 4, 2)), Skills.SkillType.Axes, 10, 2);
-        Made("Hammer", "Hammer", "Молот", Type.Tool, "Builds and repairs.", "Строит и чинит.", null, 1, ("Wood", 3, 0), ("Stone", 2, 0));
-        Made("Torch", "Torch", "Факел", Type.Torch, "Light in the dark.", "Свет во тьме.", null, 1, ("Wood", 1, 0), ("Resin", 1, 0));
-        var meat = Made("CookedMeat", "Cooked meat", "Жареное мясо", Type.Consumable, "Warm and filling.", "Тёплое и сытное.", null, 1, ("RawMeat", 1, 0));
+        Weapon(Made("Club", "Club", "Дубина", ItemType.OneHandedWeapon, "A heavy stick.", "Тяжёлая палка.", null, 1, ("Wood", 6, 3)), Skills.SkillType.Clubs, 12, 4);
+        Weapon(Made("AxeStone", "Stone axe", "Каменный топор", ItemType.OneHandedWeapon, "Fells trees, slowly.", "Рубит деревья, неспешно.", null, 1, ("Wood", 5, 2), ("Stone", 4, 2)), Skills.SkillType.Axes, 10, 2);
+        Made("Hammer", "Hammer", "Молот", ItemType.Tool, "Builds and repairs.", "Строит и чинит.", null, 1, ("Wood", 3, 0), ("Stone", 2, 0));
+        Made("Torch", "Torch", "Факел", ItemType.Torch, "Light in the dark.", "Свет во тьме.", null, 1, ("Wood", 1, 0), ("Resin", 1, 0));
+        var meat = Made("CookedMeat", "Cooked meat", "Жареное мясо", ItemType.Consumable, "Warm and filling.", "Тёплое и сытное.", null, 1, ("RawMeat", 1, 0));
         meat.m_food = 30f;
         meat.m_foodStamina = 10f;
-        Weapon(Made("KnifeFlint", "Flint knife", "Кремнёвый нож", Type.OneHandedWeapon, "Small and sharp.", "Маленький и острый.", bench, 1, ("Wood", 2, 1), ("Flint", 4, 2)), Skills.SkillType.Knives, 10, 3);
-        Weapon(Made("SpearFlint", "Flint spear", "Кремнёвое копьё", Type.OneHandedWeapon, "Thrust or throw.", "Колоть или метать.", bench, 1, ("Wood", 5, 2), ("Flint", 10, 5)), Skills.SkillType.Spears, 20, 3);
-        Weapon(Made("Bow", "Crude bow", "Простой лук", Type.Bow, "Bent wood and string.", "Гнутое дерево и тетива.", bench, 1, ("Wood", 10, 5), ("LeatherScraps", 8, 4)), Skills.SkillType.Bows, 22, 4);
-        var arrows = Made("ArrowWood", "Wood arrow", "Деревянная стрела", Type.Ammo, "Sharpened sticks.", "Заострённые палки.", bench, 1, ("Wood", 8, 0));
+        Weapon(Made("KnifeFlint", "Flint knife", "Кремнёвый нож", ItemType.OneHandedWeapon, "Small and sharp.", "Маленький и острый.", bench, 1, ("Wood", 2, 1), ("Flint", 4, 2)), Skills.SkillType.Knives, 10, 3);
+        Weapon(Made("SpearFlint", "Flint spear", "Кремнёвое копьё", ItemType.OneHandedWeapon, "Thrust or throw.", "Колоть или метать.", bench, 1, ("Wood", 5, 2), ("Flint", 10, 5)), Skills.SkillType.Spears, 20, 3);
+        Weapon(Made("Bow", "Crude bow", "Простой лук", ItemType.Bow, "Bent wood and string.", "Гнутое дерево и тетива.", bench, 1, ("Wood", 10, 5), ("LeatherScraps", 8, 4)), Skills.SkillType.Bows, 22, 4);
+        var arrows = Made("ArrowWood", "Wood arrow", "Деревянная стрела", ItemType.Ammo, "Sharpened sticks.", "Заострённые палки.", bench, 1, ("Wood", 8, 0));
         arrows.m_maxStackSize = 100;
         arrows.m_weight = 0.1f;
         Recipe("ArrowWood").m_amount = 20;
-        var shield = Made("ShieldWood", "Wood shield", "Деревянный щит", Type.Shield, "Planks against blows.", "Доски против ударов.", bench, 1, ("Wood", 10, 5), ("Resin", 4, 2));
+        var shield = Made("ShieldWood", "Wood shield", "Деревянный щит", ItemType.Shield, "Planks against blows.", "Доски против ударов.", bench, 1, ("Wood", 10, 5), ("Resin", 4, 2));
         Armour(shield, 6, 3);
         shield.m_variants = 3;
         shield.m_icons = new[] { Icon("ShieldWood"), Icon("ShieldWood red"), Icon("ShieldWood blue") };
-        Armour(Made("HelmetLeather", "Leather helmet", "Кожаный шлем", Type.Helmet, "Better than nothing.", "Лучше, чем ничего.", bench, 1, ("LeatherScraps", 6, 3), ("DeerHide", 2, 1)), 2, 2);
-        Armour(Made("CapeDeerHide", "Deer hide cape", "Плащ из оленьей шкуры", Type.Shoulder, "Keeps the wind off.", "Спасает от ветра.", bench, 1, ("DeerHide", 4, 2)), 1, 1);
-        Made("MeadHealthMinor", "Minor healing mead", "Малый мёд здоровья", Type.Consumable, "Heals over time.", "Лечит понемногу.", bench, 1, ("Honey", 2, 0), ("Resin", 1, 0));
-        Made("Tankard", "Tankard", "Кружка", Type.Misc, "For the mead hall.", "Для медового зала.", bench, 1, ("Wood", 4, 0), ("Resin", 1, 0));
-        Made("Bronze", "Bronze", "Бронза", Type.Material, "Copper and tin.", "Медь и олово.", bench, 2, ("Copper", 2, 0), ("Tin", 1, 0)).m_maxStackSize = 50;
-        Made("IronPlate", "Iron plate", "Железная пластина", Type.Material, "Hammered iron.", "Кованое железо.", bench, 3, ("Iron", 2, 0)).m_maxStackSize = 50;
-        var sword = Made("SwordBronze", "Bronze sword", "Бронзовый меч", Type.OneHandedWeapon, "A fine blade.", "Добрый клинок.", bench, 2, ("Bronze", 8, 4), ("Wood", 2, 1), ("LeatherScraps", 2, 1));
+        Armour(Made("HelmetLeather", "Leather helmet", "Кожаный шлем", ItemType.Helmet, "Better than nothing.", "Лучше, чем ничего.", bench, 1, ("LeatherScraps", 6, 3), ("DeerHide", 2, 1)), 2, 2);
+        Armour(Made("CapeDeerHide", "Deer hide cape", "Плащ из оленьей шкуры", ItemType.Shoulder, "Keeps the wind off.", "Спасает от ветра.", bench, 1, ("DeerHide", 4, 2)), 1, 1);
+        Made("MeadHealthMinor", "Minor healing mead", "Малый мёд здоровья", ItemType.Consumable, "Heals over time.", "Лечит понемногу.", bench, 1, ("Honey", 2, 0), ("Resin", 1, 0));
+        Made("Tankard", "Tankard", "Кружка", ItemType.Misc, "For the mead hall.", "Для медового зала.", bench, 1, ("Wood", 4, 0), ("Resin", 1, 0));
+        Made("Bronze", "Bronze", "Бронза", ItemType.Material, "Copper and tin.", "Медь и олово.", bench, 2, ("Copper", 2, 0), ("Tin", 1, 0)).m_maxStackSize = 50;
+        Made("IronPlate", "Iron plate", "Железная пластина", ItemType.Material, "Hammered iron.", "Кованое железо.", bench, 3, ("Iron", 2, 0)).m_maxStackSize = 50;
+        var sword = Made("SwordBronze", "Bronze sword", "Бронзовый меч", ItemType.OneHandedWeapon, "A fine blade.", "Добрый клинок.", bench, 2, ("Bronze", 8, 4), ("Wood", 2, 1), ("LeatherScraps", 2, 1));
         Weapon(sword, Skills.SkillType.Swords, 35, 4);
         // The forge upgrades it with tin.
-        var forged = Recipe("SwordBronze");
-        forged.m_resources = forged.m_resources.Append(new Piece.Requirement { m_resItem = items["Tin"], m_amount = 0, m_amountPerLevel = 1, m_upgraderResource = true }).ToArray();
-        Weapon(Made("PickaxeBronze", "Bronze pickaxe", "Бронзовая кирка", Type.TwoHandedWeapon, "Breaks rocks and ore.", "Бьёт камень и руду.", bench, 2, ("Bronze", 6, 3), ("Wood", 3, 1)), Skills.SkillType.Pickaxes, 18, 4);
-        Weapon(Made("StaffEmbers", "Staff of embers", "Посох углей", Type.TwoHandedWeapon, "Fire at a word.", "Огонь по слову.", bench, 3, ("FineWood", 10, 5), ("SurtlingCore", 2, 1)), Skills.SkillType.ElementalMagic, 40, 3);
-        var chest = Made("ArmorBronzeChest", "Bronze plate cuirass", "Бронзовый нагрудник", Type.Chest, "Heavy bronze plates.", "Тяжёлые бронзовые пластины.", bench, 2, ("Bronze", 5, 3), ("DeerHide", 2, 1));
+        var swordRecipe = Recipe("SwordBronze");
+        swordRecipe.m_resources = swordRecipe.m_resources.Append(new Piece.Requirement { m_resItem = items["Tin"], m_amount = 0, m_amountPerLevel = 1, m_upgraderResource = true }).ToArray();
+        Weapon(Made("PickaxeBronze", "Bronze pickaxe", "Бронзовая кирка", ItemType.TwoHandedWeapon, "Breaks rocks and ore.", "Бьёт камень и руду.", bench, 2, ("Bronze", 6, 3), ("Wood", 3, 1)), Skills.SkillType.Pickaxes, 18, 4);
+        Weapon(Made("StaffEmbers", "Staff of embers", "Посох углей", ItemType.TwoHandedWeapon, "Fire at a word.", "Огонь по слову.", bench, 3, ("FineWood", 10, 5), ("SurtlingCore", 2, 1)), Skills.SkillType.ElementalMagic, 40, 3);
+        var chest = Made("ArmorBronzeChest", "Bronze plate cuirass", "Бронзовый нагрудник", ItemType.Chest, "Heavy bronze plates.", "Тяжёлые бронзовые пластины.", bench, 2, ("Bronze", 5, 3), ("DeerHide", 2, 1));
         Armour(chest, 14, 3);
         var set = ScriptableObject.CreateInstance<StatusEffect>();
         set.m_name = "$se_bronze";
@@ -92,7 +92,7 @@ internal static class World
         chest.m_setStatusEffect = set;
         chest.m_setName = "bronze";
         chest.m_setSize = 3;
-        Armour(Made("ArmorIronLegs", "Iron greaves", "Железные поножи", Type.Legs, "Plates of iron.", "Железные пластины.", bench, 3, ("IronPlate", 3, 2), ("DeerHide", 2, 1)), 16, 3);
+        Armour(Made("ArmorIronLegs", "Iron greaves", "Железные поножи", ItemType.Legs, "Plates of iron.", "Железные пластины.", bench, 3, ("IronPlate", 3, 2), ("DeerHide", 2, 1)), 16, 3);
 
         var player = new GameObject("Player").AddComponent<Player>();
         player.m_playerName = "Ragnhild";
@@ -118,8 +118,8 @@ internal static class World
             box.transform.position = player.transform.position + new Vector3(2f, 0f, 0f);
             foreach (string pair in chests.Split(','))
             {
-                string[] part = pair.Split(':');
-                box.GetInventory().AddItem(part[0], int.Parse(part[1]), 1, 0, 0, "");
+                string[] parts = pair.Split(':');
+                box.GetInventory().AddItem(parts[0], int.Parse(parts[1]), 1, 0, 0, "");
             }
         }
 
@@ -175,7 +175,7 @@ internal static class World
     }
 
     /// <summary>An item's prefab: its data, icon and a model the size of a small thing, in the ObjectDB.</summary>
-    private static ItemDrop.ItemData.SharedData Item(string prefab, string en, string ru, Type type, int stack = 1, float weight = 1f)
+    private static ItemDrop.ItemData.SharedData Item(string prefab, string en, string ru, ItemType type, int stack = 1, float weight = 1f)
     {
         var go = new GameObject(prefab);
         go.transform.SetParent(prefabs, false);
@@ -198,7 +198,7 @@ internal static class World
     }
 
     /// <summary>An item with its description and its recipe at a station (null: by hand) from a level.</summary>
-    private static ItemDrop.ItemData.SharedData Made(string prefab, string en, string ru, Type type, string about, string aboutRu,
+    private static ItemDrop.ItemData.SharedData Made(string prefab, string en, string ru, ItemType type, string about, string aboutRu,
         CraftingStation station, int level, params (string item, int amount, int perLevel)[] needs)
     {
         var shared = Item(prefab, en, ru, type);

@@ -116,8 +116,8 @@ namespace CraftMenu
             total.text = Plugin.T("Всего рецептов: ", "Recipes: ") + list.Count;
         }
 
-        // Создаются только карточки первого экрана (остальные — лениво при прокрутке),
-        // рисуется только видимая область плюс небольшой запас.
+        // Only the cards of the first screen are made (the rest lazily, while scrolling), and
+        // only the visible area plus a small margin is drawn.
         private static void Visible()
         {
             if (gridContent == null || columns <= 0) return;

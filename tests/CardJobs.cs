@@ -2,7 +2,7 @@ using Xunit;
 
 namespace Tests;
 
-/// <summary>Jobs 12 to 14, 24 and 25: the card's picture and style, repair, typing, closing.</summary>
+/// <summary>The card's picture and style, repair, typing, closing.</summary>
 public class CardJobs
 {
     [Fact]

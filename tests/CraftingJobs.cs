@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Tests;
 
-/// <summary>Jobs 1 to 5: load, open, craft, upgrade, dismantle, each as a player runs it in the host.</summary>
+/// <summary>Load, open, craft, upgrade, dismantle, each as a player runs it in the host.</summary>
 public class CraftingJobs
 {
     [Fact]

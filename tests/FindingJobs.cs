@@ -2,7 +2,7 @@ using Xunit;
 
 namespace Tests;
 
-/// <summary>Jobs 6 to 11 and 23: finding a recipe — categories, search, only available, sort, favourites, views, biomes.</summary>
+/// <summary>Finding a recipe — categories, search, only available, sort, favourites, views, biomes.</summary>
 public class FindingJobs
 {
     private const string Grid = "body/grid/viewport/content/";

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Tests;
 
-/// <summary>Jobs 15 to 22: resizing, the strip, language, live settings, the look, chests, VNEI, UiLook.</summary>
+/// <summary>Resizing, the strip, language, live settings, the look, chests, VNEI, UiLook.</summary>
 public class WindowJobs
 {
     [Fact]

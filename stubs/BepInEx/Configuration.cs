@@ -84,22 +84,22 @@ namespace BepInEx.Configuration
 
     public sealed class ConfigEntry<T> : ConfigEntryBase
     {
-        private T value;
+        private T current;
 
         internal ConfigEntry(ConfigFile file, ConfigDefinition definition, T defaultValue, ConfigDescription description)
             : base(file, definition, typeof(T), defaultValue, description)
         {
-            value = Clamp(defaultValue);
+            current = Clamp(defaultValue);
         }
 
         public T Value
         {
-            get => value;
+            get => current;
             set
             {
                 value = Clamp(value);
-                if (Equals(this.value, value)) return;
-                this.value = value;
+                if (Equals(current, value)) return;
+                current = value;
                 ConfigFile.Changed(this);
             }
         }
@@ -121,7 +121,7 @@ namespace BepInEx.Configuration
     {
         private readonly string path;
         private readonly List<ConfigEntryBase> entries = new();
-        private readonly Dictionary<(string, string), string> read = new();
+        private readonly Dictionary<(string, string), string> fileValues = new();
 
         public event EventHandler<SettingChangedEventArgs> SettingChanged;
 
@@ -137,7 +137,7 @@ namespace BepInEx.Configuration
                 else if (!line.StartsWith("#") && line.Contains('='))
                 {
                     int at = line.IndexOf('=');
-                    read[(section, line.Substring(0, at).Trim())] = line.Substring(at + 1).Trim();
+                    fileValues[(section, line.Substring(0, at).Trim())] = line.Substring(at + 1).Trim();
                 }
             }
         }
@@ -154,7 +154,7 @@ namespace BepInEx.Configuration
             if (this[section, key] is ConfigEntry<T> bound) return bound;
             var entry = new ConfigEntry<T>(this, new ConfigDefinition(section, key), defaultValue, configDescription);
             entries.Add(entry);
-            if (read.TryGetValue((section, key), out string text))
+            if (fileValues.TryGetValue((section, key), out string text))
             {
                 try { entry.SetSerializedValue(text); }
                 catch (Exception) { }

@@ -10,7 +10,7 @@ public partial class InventoryGui
 {
     private CanvasGroup group;
     private RectTransform recipeList;
-    private TMP_Text stationLevel, playerName, skills, trophies, tabCraftText, tabUpgradeText, craftText;
+    private TMP_Text stationLevelText, playerNameText, skillsText, trophiesText, tabCraftText, tabUpgradeText, craftText;
     private TMP_FontAsset sans;
     private readonly List<TMP_Text> rows = new();
 
@@ -33,9 +33,9 @@ public partial class InventoryGui
         Ui.Picture(Ui.Part(m_infoPanel, "Darken", Vector2.zero, new Vector2(700f, 270f)), null).color = new Color(0f, 0f, 0f, 0.5f);
         Ui.Picture(Ui.Part(m_infoPanel, "Bkg", Vector2.zero, new Vector2(600f, 170f)), "strip_bkg");
         Ui.Picture(Ui.Part(m_infoPanel, "selected_frame", Vector2.zero, new Vector2(606f, 176f)), "selected_frame");
-        playerName = Ui.Text(Ui.Part(m_infoPanel, "name", new Vector2(0f, 50f), new Vector2(560f, 36f)), norse, 24f);
-        skills = Ui.Text(Ui.Part(m_infoPanel, "skills", new Vector2(-150f, -30f), new Vector2(260f, 30f)), sans, 16f);
-        trophies = Ui.Text(Ui.Part(m_infoPanel, "trophies", new Vector2(150f, -30f), new Vector2(260f, 30f)), sans, 16f);
+        playerNameText = Ui.Text(Ui.Part(m_infoPanel, "name", new Vector2(0f, 50f), new Vector2(560f, 36f)), norse, 24f);
+        skillsText = Ui.Text(Ui.Part(m_infoPanel, "skills", new Vector2(-150f, -30f), new Vector2(260f, 30f)), sans, 16f);
+        trophiesText = Ui.Text(Ui.Part(m_infoPanel, "trophies", new Vector2(150f, -30f), new Vector2(260f, 30f)), sans, 16f);
 
         // the crafting frame below it: its top at y = 300
         m_crafting = Ui.Part(root, "Crafting", new Vector2(-500f, -50f), new Vector2(640f, 700f));
@@ -47,7 +47,7 @@ public partial class InventoryGui
         m_repairButton = Ui.Button(Ui.Part(m_crafting, "RepairButton", new Vector2(270f, 315f), new Vector2(56f, 56f)), "button", OnRepairPressed);
         Ui.Picture(Ui.Part(m_repairButton.transform, "Icon", Vector2.zero, new Vector2(44f, 44f)), "repair2");
         m_craftingStationIcon = Ui.Picture(Ui.Part(m_crafting, "StationIcon", new Vector2(260f, 230f), new Vector2(64f, 64f)), null);
-        stationLevel = Ui.Text(Ui.Part(m_craftingStationIcon.transform, "Level", new Vector2(0f, -42f), new Vector2(120f, 20f)), sans, 14f);
+        stationLevelText = Ui.Text(Ui.Part(m_craftingStationIcon.transform, "Level", new Vector2(0f, -42f), new Vector2(120f, 20f)), sans, 14f);
         m_craftingStationName = Ui.Text(Ui.Part(m_crafting, "StationName", new Vector2(90f, 235f), new Vector2(260f, 30f)), norse, 20f);
         recipeList = Ui.Part(m_crafting, "RecipeList", new Vector2(-165f, -50f), new Vector2(290f, 580f));
         m_recipeIcon = Ui.Picture(Ui.Part(m_crafting, "RecipeIcon", new Vector2(30f, 180f), new Vector2(64f, 64f)), null);
@@ -99,15 +99,15 @@ public partial class InventoryGui
     // The labels that follow the language, the player and the station.
     private void Words(Player player, CraftingStation station)
     {
-        var words = Localization.instance;
-        playerName.text = player.GetPlayerName();
-        skills.text = words.Localize("$inventory_skills");
-        trophies.text = words.Localize("$inventory_trophies");
-        tabCraftText.text = words.Localize("$inventory_craft");
-        tabUpgradeText.text = words.Localize("$inventory_upgrade");
-        craftText.text = words.Localize(craftTab ? "$inventory_craft" : "$inventory_upgrade");
-        m_craftingStationName.text = station != null ? words.Localize(station.m_name) : "";
-        stationLevel.text = station != null ? words.Localize("$inventory_level") + " " + station.GetLevel() : "";
+        var localization = Localization.instance;
+        playerNameText.text = player.GetPlayerName();
+        skillsText.text = localization.Localize("$inventory_skills");
+        trophiesText.text = localization.Localize("$inventory_trophies");
+        tabCraftText.text = localization.Localize("$inventory_craft");
+        tabUpgradeText.text = localization.Localize("$inventory_upgrade");
+        craftText.text = localization.Localize(craftTab ? "$inventory_craft" : "$inventory_upgrade");
+        m_craftingStationName.text = station != null ? localization.Localize(station.m_name) : "";
+        stationLevelText.text = station != null ? localization.Localize("$inventory_level") + " " + station.GetLevel() : "";
     }
 
     // The chosen recipe's name, icon, stats and requirements, and whether it can be made.

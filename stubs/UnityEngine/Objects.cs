@@ -194,10 +194,10 @@ public sealed class GameObject : Object {
     internal static GameObject Copy(GameObject src, Dictionary<Object, Object> map) {
         GameObject go = null;
         foreach (var c in src.components) {
-            var k = (Component)Activator.CreateInstance(c.GetType(), true);
-            if (go is null) go = new GameObject(src.name, (Transform)k) { active = src.active, layer = src.layer };
-            else go.Attach(k);
-            map[c] = k;
+            var copy = (Component)Activator.CreateInstance(c.GetType(), true);
+            if (go is null) go = new GameObject(src.name, (Transform)copy) { active = src.active, layer = src.layer };
+            else go.Attach(copy);
+            map[c] = copy;
         }
         map[src] = go;
         foreach (var child in src.transform.children) {
@@ -293,20 +293,20 @@ public class MonoBehaviour : Behaviour { }
 public class Transform : Component, IEnumerable {
     [NonSerialized] internal Transform parentT;
     [NonSerialized] internal List<Transform> children = new();
-    private Vector3 position0;
-    private Quaternion rotation0 = Quaternion.identity;
-    private Vector3 scale0 = Vector3.one;
+    private Vector3 localPositionValue;
+    private Quaternion localRotationValue = Quaternion.identity;
+    private Vector3 localScaleValue = Vector3.one;
 
     internal Transform() { }
 
     public Transform parent { get => parentT; set => SetParent(value); }
-    public virtual Vector3 localPosition { get => position0; set => position0 = value; }
-    public Quaternion localRotation { get => rotation0; set => rotation0 = value; }
-    public Vector3 localScale { get => scale0; set => scale0 = value; }
+    public virtual Vector3 localPosition { get => localPositionValue; set => localPositionValue = value; }
+    public Quaternion localRotation { get => localRotationValue; set => localRotationValue = value; }
+    public Vector3 localScale { get => localScaleValue; set => localScaleValue = value; }
 
     public Matrix4x4 localToWorldMatrix {
         get {
-            var local = Matrix4x4.TRS(localPosition, rotation0, scale0);
+            var local = Matrix4x4.TRS(localPosition, localRotationValue, localScaleValue);
             return parentT is null ? local : parentT.localToWorldMatrix * local;
         }
     }
@@ -317,8 +317,8 @@ public class Transform : Component, IEnumerable {
         set => localPosition = parentT is null ? value : parentT.InverseTransformPoint(value);
     }
     public Quaternion rotation {
-        get => parentT is null ? rotation0 : parentT.rotation * rotation0;
-        set => rotation0 = parentT is null ? value : Quaternion.Inverse(parentT.rotation) * value;
+        get => parentT is null ? localRotationValue : parentT.rotation * localRotationValue;
+        set => localRotationValue = parentT is null ? value : Quaternion.Inverse(parentT.rotation) * value;
     }
     public Vector3 lossyScale => localToWorldMatrix.lossyScale;
     public Vector3 forward => rotation * Vector3.forward;
@@ -373,7 +373,7 @@ public class Transform : Component, IEnumerable {
 
     /// AddComponent<RectTransform> on a plain object: a RectTransform takes this one's place in the tree.
     internal RectTransform ToRect() {
-        var rt = new RectTransform { parentT = parentT, children = children, localPosition = position0, localRotation = rotation0, localScale = scale0 };
+        var rt = new RectTransform { parentT = parentT, children = children, localPosition = localPositionValue, localRotation = localRotationValue, localScale = localScaleValue };
         if (parentT is not null) parentT.children[parentT.children.IndexOf(this)] = rt;
         foreach (var c in children) c.parentT = rt;
         go.SwapTransform(rt);
